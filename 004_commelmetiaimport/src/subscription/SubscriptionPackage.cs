@@ -47,6 +47,7 @@ namespace com.melmetia.import.subscription
 
         public async Task Start(string domain)
         {
+            Domain = GetDomain(domain);
             // Distinct ensures one subscription stream per type, even when several configured
             // entries share a type.
             var subTypes = Subscriptions.Select(t => t.SubscriptionType).Distinct();
