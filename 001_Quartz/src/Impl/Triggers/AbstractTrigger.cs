@@ -1,0 +1,72 @@
+namespace Quartz.Impl.Triggers;
+
+/// <summary>
+/// What every trigger holds, and how it moves from one fire time to the next.
+/// </summary>
+public abstract partial class AbstractTrigger : ITrigger
+{
+    /// <summary>
+    /// Fire times past this year are not looked for.
+    /// </summary>
+    private const int YearToGiveUpSchedulingAt = 2299;
+
+    protected AbstractTrigger(TriggerKey key, JobKey jobKey, DateTimeOffset startTimeUtc)
+    {
+        Key = key;
+        JobKey = jobKey;
+        StartTimeUtc = startTimeUtc;
+    }
+
+    public TriggerKey Key { get; internal set; }
+
+    public JobKey JobKey { get; internal set; }
+
+    public string? Description { get; set; }
+
+    public string? CalendarName { get; set; }
+
+    public JobDataMap JobDataMap { get; set; } = new();
+
+    public DateTimeOffset StartTimeUtc { get; set; }
+
+    public DateTimeOffset? EndTimeUtc { get; set; }
+
+    public int Priority { get; set; } = 5;
+
+    public DateTimeOffset? NextFireTimeUtc { get; set; }
+
+    public DateTimeOffset? PreviousFireTimeUtc { get; set; }
+
+    public bool MayFireAgain => NextFireTimeUtc.HasValue;
+
+    public abstract DateTimeOffset? GetFireTimeAfter(DateTimeOffset? afterTime);
+
+    /// <summary>
+    /// Sets the first fire time, at or after the start time, that the calendar includes.
+    /// </summary>
+    internal DateTimeOffset? ComputeFirstFireTimeUtc(ICalendar? calendar)
+    {
+        NextFireTimeUtc = SkipExcluded(GetFireTimeAfter(StartTimeUtc.AddTicks(-1)), calendar);
+        return NextFireTimeUtc;
+    }
+
+    /// <summary>
+    /// Called when the trigger fires: the fire time becomes the previous one and the next is computed,
+    /// not before <paramref name="now"/>, so times missed while the scheduler could not fire are skipped.
+    /// </summary>
+    internal virtual void Triggered(ICalendar? calendar, DateTimeOffset now)
+    {
+        PreviousFireTimeUtc = NextFireTimeUtc;
+        var after = NextFireTimeUtc > now ? NextFireTimeUtc : now;
+        NextFireTimeUtc = SkipExcluded(GetFireTimeAfter(after), calendar);
+    }
+
+    internal DateTimeOffset? SkipExcluded(DateTimeOffset? time, ICalendar? calendar)
+    {
+        while (time is { } t && calendar is not null && !calendar.IsTimeIncluded(t))
+        {
+            time = t.Year > YearToGiveUpSchedulingAt ? null : GetFireTimeAfter(t);
+        }
+        return time;
+    }
+}
