@@ -41,7 +41,8 @@ const schema = buildSchema(`
 const batches = new Map();
 let nextBatchId = 1;
 const objects = Object.fromEntries(OBJECT_TYPES.map((t) => [t, new Map()]));
-const listeners = Object.fromEntries(EVENTS.map((e) => [e, new Set()]));
+// Each event's subscribers: their push function and the connection_init payload of their socket.
+const listeners = Object.fromEntries(EVENTS.map((e) => [e, new Map()]));
 
 // A record passes when, for every filter, its field's text is one of the filter's values.
 function filtered(records, filters) {
@@ -60,12 +61,12 @@ function saveBatch(input) {
 }
 
 // Yields each value pushed for one event until the subscriber leaves.
-function eventStream(event) {
+function eventStream(event, connectionParams) {
   const queue = [];
   let wake = null;
   let done = false;
   const push = (value) => { queue.push(value); if (wake) { wake(); wake = null; } };
-  listeners[event].add(push);
+  listeners[event].set(push, connectionParams || null);
   return {
     [Symbol.asyncIterator]() { return this; },
     async next() {
@@ -86,7 +87,7 @@ const root = {
   cxBatchs_onSave: ({ data }) => (data || []).map(saveBatch),
 };
 for (const t of OBJECT_TYPES) root[plural(t)] = ({ filters }) => filtered(objects[t].values(), filters);
-for (const e of EVENTS) root[e] = () => eventStream(e);
+for (const e of EVENTS) root[e] = (args, ctx) => eventStream(e, ctx && ctx.connectionParams);
 
 function readBody(req) {
   return new Promise((resolve, reject) => {
@@ -103,7 +104,7 @@ function send(res, status, body) {
 }
 
 // POST /graphql runs a query or mutation; POST /push/<event> sends its body to that event's subscribers;
-// PUT /objects/<Type> stores a record by Id; GET /state lists batches and subscriber counts.
+// PUT /objects/<Type> stores a record by Id; GET /state lists batches and, per event, the subscribers' init payloads.
 const server = http.createServer(async (req, res) => {
   try {
     const path = req.url.split('?')[0];
@@ -116,7 +117,7 @@ const server = http.createServer(async (req, res) => {
       const event = path.slice('/push/'.length);
       if (!listeners[event]) return send(res, 404, { error: `unknown event ${event}` });
       const payload = await readBody(req);
-      for (const push of listeners[event]) push(payload);
+      for (const push of listeners[event].keys()) push(payload);
       return send(res, 200, { delivered: listeners[event].size });
     }
     if (req.method === 'PUT' && path.startsWith('/objects/')) {
@@ -127,7 +128,7 @@ const server = http.createServer(async (req, res) => {
       return send(res, 200, record);
     }
     if (req.method === 'GET' && path === '/state') {
-      const subscribers = Object.fromEntries(EVENTS.map((e) => [e, listeners[e].size]));
+      const subscribers = Object.fromEntries(EVENTS.map((e) => [e, [...listeners[e].values()]]));
       return send(res, 200, { batches: [...batches.values()], subscribers });
     }
     send(res, 404, { error: 'not found' });
@@ -137,6 +138,6 @@ const server = http.createServer(async (req, res) => {
 });
 
 const wss = new WebSocketServer({ server, path: '/graphql' });
-useServer({ schema, roots: { subscription: root } }, wss);
+useServer({ schema, roots: { subscription: root }, context: (ctx) => ctx }, wss);
 
 server.listen(port, host, () => console.log(`GraphQL stand-in on http://${host}:${port}/graphql`));

@@ -86,6 +86,7 @@ namespace com.melmetia.import.data {
                         adapter.Fill(dataSet);
                     } catch (Exception ex) {
                         HandleException(ex, sql);
+                        throw;
                     }
                 }
             }
