@@ -182,7 +182,10 @@ public class CalendarDetail : ComponentBase, IDisposable
 
             var result = await Api.GetCalendar(scheduler, CalendarName);
             _calendar = result;
-            BuildPropertyRows(_calendar);
+            if (_calendar is not null)
+            {
+                BuildPropertyRows(_calendar);
+            }
         }
         catch (Exception ex)
         {

@@ -537,7 +537,7 @@ public class Dashboard : ComponentBase, IDisposable
             _nodes = clusterNodes.Count;
             // Any state other than OK counts as unhealthy, so an empty node list gives "0" shown
             // in the info colour.
-            _unhealthyNodes = clusterNodes.Count(node => node.State != NodeState.OK);
+            _unhealthyNodes = clusterNodes.Count(node => node.State != ClusterNodeState.OK);
 
             RefreshRecentActions(schedulerName);
         }

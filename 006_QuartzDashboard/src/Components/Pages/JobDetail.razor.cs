@@ -508,7 +508,7 @@ public class JobDetail : ComponentBase, IDisposable
         try
         {
             await operation();
-            ActionLog.Record(schedulerName, actionName, target, succeeded: true, error: null, offline: false);
+            ActionLog.Record(schedulerName, actionName, target, succeeded: true, detail: null, nodeLocal: false);
             Toasts.Success(successMessage);
             // LoadDataAsync resets _error, so an error shown from an earlier failed action
             // disappears after a later success.
@@ -520,7 +520,7 @@ public class JobDetail : ComponentBase, IDisposable
             // Setting _error makes the next render show ErrorAlert in place of the job content
             // until a retry or the next successful load.
             _error = ex.Message;
-            ActionLog.Record(schedulerName, actionName, target, succeeded: false, error: ex.Message, offline: false);
+            ActionLog.Record(schedulerName, actionName, target, succeeded: false, detail: ex.Message, nodeLocal: false);
             Toasts.Error(ex.Message);
             return false;
         }
@@ -541,7 +541,7 @@ public class JobDetail : ComponentBase, IDisposable
             var applied = await operation();
             // The applied flag is logged as succeeded, so a no-op is recorded as not succeeded
             // with no error, which is different from a failure.
-            ActionLog.Record(schedulerName, actionName, target, applied, error: null, offline: false);
+            ActionLog.Record(schedulerName, actionName, target, applied, detail: null, nodeLocal: false);
             if (applied)
             {
                 Toasts.Success(successMessage);
@@ -559,7 +559,7 @@ public class JobDetail : ComponentBase, IDisposable
         catch (Exception ex)
         {
             _error = ex.Message;
-            ActionLog.Record(schedulerName, actionName, target, succeeded: false, error: ex.Message, offline: false);
+            ActionLog.Record(schedulerName, actionName, target, succeeded: false, detail: ex.Message, nodeLocal: false);
             Toasts.Error(ex.Message);
             return false;
         }

@@ -644,7 +644,7 @@ public class Jobs : ComponentBase, IDisposable
         try
         {
             await operation();
-            ActionLog.Record(schedulerName, actionName, target, success: true, error: null, undone: false);
+            ActionLog.Record(schedulerName, actionName, target, succeeded: true, detail: null, nodeLocal: false);
             Toasts.Success(successMessage);
             await LoadDataAsync();
         }
@@ -653,7 +653,7 @@ public class Jobs : ComponentBase, IDisposable
             // Setting _error makes the page show the error alert in place of the list until the
             // next reload.
             _error = ex.Message;
-            ActionLog.Record(schedulerName, actionName, target, success: false, error: ex.Message, undone: false);
+            ActionLog.Record(schedulerName, actionName, target, succeeded: false, detail: ex.Message, nodeLocal: false);
             Toasts.Error(ex.Message);
         }
     }
@@ -673,7 +673,7 @@ public class Jobs : ComponentBase, IDisposable
         try
         {
             var applied = await operation();
-            ActionLog.Record(schedulerName, actionName, target, success: applied, error: null, undone: false);
+            ActionLog.Record(schedulerName, actionName, target, succeeded: applied, detail: null, nodeLocal: false);
             if (applied)
             {
                 Toasts.Success(successMessage);
@@ -688,7 +688,7 @@ public class Jobs : ComponentBase, IDisposable
         catch (Exception ex)
         {
             _error = ex.Message;
-            ActionLog.Record(schedulerName, actionName, target, success: false, error: ex.Message, undone: false);
+            ActionLog.Record(schedulerName, actionName, target, succeeded: false, detail: ex.Message, nodeLocal: false);
             Toasts.Error(ex.Message);
         }
     }
@@ -759,16 +759,16 @@ public class Jobs : ComponentBase, IDisposable
                 schedulerName,
                 $"{actionVerb}JobGroup",
                 group,
-                success: true,
-                error: $"{appliedCount} of {jobsInGroup.Count} job(s)",
-                undone: false);
+                succeeded: true,
+                detail: $"{appliedCount} of {jobsInGroup.Count} job(s)",
+                nodeLocal: false);
             Toasts.Success($"{actionVerb} {appliedCount} of {jobsInGroup.Count} job(s) in group {group}.");
             await LoadDataAsync();
         }
         catch (Exception ex)
         {
             _error = ex.Message;
-            ActionLog.Record(schedulerName, $"{actionVerb}JobGroup", group, success: false, error: ex.Message, undone: false);
+            ActionLog.Record(schedulerName, $"{actionVerb}JobGroup", group, succeeded: false, detail: ex.Message, nodeLocal: false);
             Toasts.Error(ex.Message);
         }
     }

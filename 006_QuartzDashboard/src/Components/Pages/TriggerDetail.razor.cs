@@ -820,7 +820,7 @@ public class TriggerDetail : ComponentBase, IDisposable
             // Success is logged and toasted before the reload, so a failing reload shows as a page
             // error and not as a failed action.
             await operation();
-            this.ActionLog.Record(schedulerName, actionName, target, applied: true, error: null, simulated: false);
+            this.ActionLog.Record(schedulerName, actionName, target, succeeded: true, detail: null, nodeLocal: false);
             this.Toasts.Success(successMessage);
             await this.LoadDataAsync();
             return true;
@@ -830,7 +830,7 @@ public class TriggerDetail : ComponentBase, IDisposable
             // LoadDataAsync is not called on failure, so this message stays on the page until the
             // next reload.
             this._error = ex.Message;
-            this.ActionLog.Record(schedulerName, actionName, target, applied: false, error: ex.Message, simulated: false);
+            this.ActionLog.Record(schedulerName, actionName, target, succeeded: false, detail: ex.Message, nodeLocal: false);
             this.Toasts.Error(ex.Message);
             return false;
         }
@@ -856,7 +856,7 @@ public class TriggerDetail : ComponentBase, IDisposable
         try
         {
             bool applied = await operation();
-            this.ActionLog.Record(schedulerName, actionName, target, applied, error: null, simulated: false);
+            this.ActionLog.Record(schedulerName, actionName, target, applied, detail: null, nodeLocal: false);
             if (applied)
             {
                 this.Toasts.Success(successMessage);
@@ -874,7 +874,7 @@ public class TriggerDetail : ComponentBase, IDisposable
         catch (Exception ex)
         {
             this._error = ex.Message;
-            this.ActionLog.Record(schedulerName, actionName, target, applied: false, error: ex.Message, simulated: false);
+            this.ActionLog.Record(schedulerName, actionName, target, succeeded: false, detail: ex.Message, nodeLocal: false);
             this.Toasts.Error(ex.Message);
             return false;
         }

@@ -344,7 +344,7 @@ public class BackfillDialog : ComponentBase
                     "BackfillTrigger",
                     Target,
                     succeeded: true,
-                    details: string.Create(CultureInfo.InvariantCulture, $"{asked}: {result.SlotsFound} slots, {result.Scheduled} scheduled, {result.AlreadyScheduled} already scheduled"));
+                    detail: string.Create(CultureInfo.InvariantCulture, $"{asked}: {result.SlotsFound} slots, {result.Scheduled} scheduled, {result.AlreadyScheduled} already scheduled"));
                 Toasts.Success(string.Create(CultureInfo.InvariantCulture, $"Backfilled trigger {Target}: {result.Scheduled} scheduled, {result.AlreadyScheduled} already scheduled."));
                 await OnBackfilled.InvokeAsync();
             }
@@ -352,7 +352,7 @@ public class BackfillDialog : ComponentBase
             {
                 // The configured provider cannot backfill: stop here; the owner flips into
                 // read-only mode.
-                ActionLog.Record(scheduler, "BackfillTrigger", Target, succeeded: false, details: ex.Message);
+                ActionLog.Record(scheduler, "BackfillTrigger", Target, succeeded: false, detail: ex.Message);
                 await OnUnavailable.InvokeAsync(ex.Message);
             }
             catch (Exception ex)
@@ -365,7 +365,7 @@ public class BackfillDialog : ComponentBase
                     "BackfillTrigger",
                     Target,
                     succeeded: false,
-                    details: $"{ex.Message}; asked for {asked}");
+                    detail: $"{ex.Message}; asked for {asked}");
             }
         }
         finally
