@@ -5,6 +5,8 @@ using SchedulerDemo.Jobs;
 // Host of the dashboard: the program's own scheduler runs 005's HelloSchedule, and the dashboard
 // shows it under /quartz. Listens where --urls says.
 var builder = WebApplication.CreateBuilder(args);
+// Serves the dashboard's files from the build output in every environment, not only in Development.
+builder.WebHost.UseStaticWebAssets();
 builder.Services.AddQuartzDashboard();
 
 var app = builder.Build();
