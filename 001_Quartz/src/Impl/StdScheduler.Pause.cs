@@ -26,6 +26,19 @@ public partial class StdScheduler
     }
 
     /// <summary>
+    /// Resumes the job's triggers, as <see cref="ResumeJob(JobKey)"/> does, and forgets the pauses kept
+    /// for them, so a later pause without details shows none.
+    /// </summary>
+    public void ResumeJobForgettingPause(JobKey jobKey)
+    {
+        ResumeJob(jobKey);
+        foreach (var trigger in TriggersOf(jobKey))
+        {
+            triggerPauses.TryRemove(trigger.Key, out _);
+        }
+    }
+
+    /// <summary>
     /// The pause kept for the trigger while it stays paused; null once it is resumed or gone.
     /// </summary>
     public PauseInfo? GetTriggerPause(TriggerKey triggerKey)

@@ -128,7 +128,14 @@ public class InProcessQuartzApiClient : IQuartzApiClient
             return ValueTask.FromResult(false);
         }
 
-        scheduler.ResumeJob(key);
+        if (scheduler is StdScheduler std)
+        {
+            std.ResumeJobForgettingPause(key);
+        }
+        else
+        {
+            scheduler.ResumeJob(key);
+        }
         return ValueTask.FromResult(true);
     }
 
