@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http.HttpResults;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Quartz.Dashboard.Components;
@@ -41,6 +42,10 @@ public static class QuartzDashboardExtensions
         app.UseAntiforgery();
         app.MapStaticAssets();
         app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
+        // Addresses below "/quartz" that no page claims still get the dashboard, which shows its
+        // not-found page inside the layout.
+        app.MapGet(DashboardLink.PathPrefix + "/{**path}", () => new RazorComponentResult<App>());
+        app.MapGet(DashboardLink.PathPrefix, () => new RazorComponentResult<App>());
         return app;
     }
 }

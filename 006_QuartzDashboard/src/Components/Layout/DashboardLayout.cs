@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Routing;
 using Quartz.Dashboard.Components.Shared;
 
 namespace Quartz.Dashboard.Components.Layout;
@@ -10,6 +11,9 @@ namespace Quartz.Dashboard.Components.Layout;
 /// </summary>
 public class DashboardLayout : LayoutComponentBase
 {
+    [Inject]
+    private INavigationInterception NavigationInterception { get; set; } = default!;
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
@@ -38,5 +42,17 @@ public class DashboardLayout : LayoutComponentBase
         builder.CloseComponent();
 
         builder.CloseElement();
+    }
+
+    /// <summary>
+    /// Links between the pages are followed inside the circuit, so the chosen scheduler and the toasts
+    /// stay, and <see cref="Routes"/> picks the page.
+    /// </summary>
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (firstRender)
+        {
+            await NavigationInterception.EnableNavigationInterceptionAsync();
+        }
     }
 }
