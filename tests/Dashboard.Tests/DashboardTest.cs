@@ -28,6 +28,8 @@ public abstract class DashboardTest : BunitContext
             Services.Add(service);
         }
         JSInterop.Mode = JSRuntimeMode.Loose;
+        // Filters wait out their debounce; slow machines get room.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(5);
     }
 
     protected SchedulerState State => Services.GetRequiredService<SchedulerState>();

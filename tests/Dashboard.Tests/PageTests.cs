@@ -40,17 +40,31 @@ public class PageTests : DashboardTest
     }
 
     [Fact]
-    public void Jobs_page_filters_pauses_with_reason_resumes_triggers_and_deletes_jobs()
+    public void Jobs_page_filters_pages_pauses_with_reason_resumes_triggers_and_deletes_jobs()
     {
         var scheduler = NewScheduler("pages-jobs");
         AddJob(scheduler, "billing", "invoice");
         AddJob(scheduler, "billing", "reminder");
         AddJob(scheduler, "reports", "daily");
+        for (var i = 0; i < 24; i++)
+        {
+            AddJob(scheduler, "zbulk", $"j{i:00}");
+        }
         var trigger = new TriggerKey("invoice-trigger", "billing");
 
         var page = Render<Jobs>();
+        page.WaitForAssertion(() => Assert.Contains("zbulk.j21", page.Markup));
+        Assert.DoesNotContain("zbulk.j22", page.Markup);
+        page.FindAll("button").Single(b => b.TextContent == "Next").Click();
+        page.WaitForAssertion(() => Assert.Contains("zbulk.j23", page.Markup));
+        page.Find("#job-filter-name").Input("remind");
+        page.WaitForAssertion(() => Assert.DoesNotContain("zbulk", page.Markup));
+        Assert.Contains("billing.reminder", page.Markup);
+        page.Find("#job-filter-name").Input("");
+        page.WaitForAssertion(() => Assert.Contains("reports.daily", page.Markup));
         page.Find("#job-filter-group").Input("bill");
-        page.WaitForAssertion(() => Assert.DoesNotContain("daily", page.Markup), TimeSpan.FromSeconds(3));
+        page.WaitForAssertion(() => Assert.DoesNotContain("daily", page.Markup));
+        Assert.Contains("billing.invoice", page.Markup);
 
         Row(page, "billing.invoice").QuerySelectorAll("button").Single(b => b.TextContent == "Pause").Click();
         page.Find("[data-testid=pause-reason]").Input("month end");
