@@ -33,8 +33,7 @@ public class ImportJobsTests
       Assert.Contains("Loaded 1 domains", service.Output);
       Assert.DoesNotContain("Split/Company-Add now scheduled", service.Output);
       Assert.Contains($"Now listening for Job events | Domain: {domain}", service.Output);
-      await Servers.Eventually(async () => (await Servers.State())["subscribers"]!["importEvent"]!
-         .FirstOrDefault(t => (string?)t["Authorization"] == domain + ".tenant-host.example"), () => "no importEvent subscription\n" + service.Output);
+      await Servers.Eventually(() => service.ImportEventSubscription(), () => "no importEvent subscription\n" + service.Output);
       Assert.Contains($"Package Nightly now scheduled", File.ReadAllText(Path.Combine(service.LocalDirectory, "import.log")));
    }
 
@@ -52,10 +51,9 @@ public class ImportJobsTests
       using var service = new ServiceProcess(domain);
 
       JObject batch = await Servers.Eventually(() => Servers.Batch(domain + "-Job-Add"), () => "no batch saved\n" + service.Output);
-      byte[] csv = (await Servers.GetObject(service.Bucket, $"import/{domain}/job-add.csv"))!;
+      await Servers.WaitForObject(service.Bucket, $"import/{domain}/job-add.csv", "Id,Name\n2,\"Café, Ltd\"\n", () => service.Output);
       Servers.Sql($"drop table {table}");
 
-      Assert.Equal("Id,Name\n2,\"Café, Ltd\"\n", Encoding.Latin1.GetString(csv).Replace("\r", ""));
       Assert.Equal($"import/{domain}/job-add.csv", (string?)batch["Attachments"]![0]!["Key"]);
       Assert.Equal("", (string?)batch["ErrorMessage"]);
       Assert.NotNull(await Servers.GetObject(service.Bucket, "import/import.log"));
@@ -86,10 +84,9 @@ public class ImportJobsTests
       using var service = new ServiceProcess(domain);
 
       JObject broken = await Servers.Eventually(() => Servers.Batch($"Broken{domain}-Job-Add"), () => "no batch saved\n" + service.Output);
-      byte[] csv = await Servers.Eventually(() => Servers.GetObject(service.Bucket, $"import/Lambda{domain}/company-edit.csv"), () => "no CSV\n" + service.Output);
+      await Servers.WaitForObject(service.Bucket, $"import/Lambda{domain}/company-edit.csv", "Id,Name\n7,Globex\n", () => service.Output);
 
       Assert.Contains("no_such_table", (string?)broken["ErrorMessage"]);
-      Assert.Equal("Id,Name\n7,Globex\n", Encoding.Latin1.GetString(csv));
       Assert.Equal("", (string?)(await Servers.Eventually(() => Servers.Batch($"Lambda{domain}-Company-Edit"), () => service.Output))["ErrorMessage"]);
    }
 
@@ -101,14 +98,11 @@ public class ImportJobsTests
          ["import.json"] = new[] { Package("Adhoc", [new { ImportType = "Job", Sql = "select 1 as \"One\"" }]) },
       });
       using var service = new ServiceProcess(domain, testOnly: true);
-      await service.WaitForOutput($"Now listening for on-demand import events | Domain: {domain}");
+      await Servers.Eventually(() => service.ImportEventSubscription(), () => "no importEvent subscription\n" + service.Output);
 
-      byte[] csv = await Servers.Eventually(async () => {
-         await Servers.Push("importEvent", new { DomainName = domain, PackageName = "Adhoc" });
-         return await Servers.GetObject(service.Bucket, "import/Adhoc/job-add.csv");
-      }, () => "no CSV\n" + service.Output);
+      await Servers.Push("importEvent", new { DomainName = domain, PackageName = "Adhoc" });
 
-      Assert.Equal("One\n1\n", Encoding.Latin1.GetString(csv).Replace("\r", ""));
+      await Servers.WaitForObject(service.Bucket, "import/Adhoc/job-add.csv", "One\n1\n", () => service.Output);
       Assert.Contains($"On-demand import requested for Adhoc | Domain: {domain}", service.Output);
    }
 

@@ -60,6 +60,17 @@ internal static class Servers
       }
    }
 
+   /// <summary>
+   /// Waits until the object holds the expected text (read as ISO-8859-1, line ends as \n); the service may
+   /// be writing it again meanwhile.
+   /// </summary>
+   internal static async Task WaitForObject(string bucket, string key, string expected, Func<string> output)
+   {
+      string? last = null;
+      await Eventually(async () => (last = await GetObject(bucket, key) is byte[] bytes ? Encoding.Latin1.GetString(bytes).Replace("\r", "") : null) == expected ? last : null,
+         () => $"{key} holds {last ?? "nothing"} instead of {expected}\n{output()}");
+   }
+
    internal static async Task<JObject> State() => JObject.Parse(await Http.GetStringAsync(GraphQL + "/state"));
 
    internal static async Task<JObject?> Batch(string name) =>

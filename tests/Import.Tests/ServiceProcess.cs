@@ -49,6 +49,12 @@ internal sealed class ServiceProcess : IDisposable
 
    internal Process Process => _process;
 
+   /// <summary>
+   /// The GraphQL stand-in's record of this service's importEvent subscription, by its connection_init payload.
+   /// </summary>
+   internal async Task<JToken?> ImportEventSubscription() =>
+      (await Servers.State())["subscribers"]!["importEvent"]!.FirstOrDefault(t => (string?)t["Authorization"] == Domain + ".tenant-host.example");
+
    internal Task WaitForOutput(string text, int seconds = 30) =>
       Servers.Eventually(() => Task.FromResult(Output.Contains(text) ? text : null), () => $"No \"{text}\" in the output:\n{Output}", seconds);
 
