@@ -37,6 +37,35 @@ public interface ITrigger
     bool MayFireAgain { get; }
 
     /// <summary>
+    /// What the scheduler does with a fire time it missed; 0 lets the trigger's type choose.
+    /// </summary>
+    int MisfireInstruction { get; }
+
+    /// <summary>
+    /// The group whose concurrency limits its firings count against; null for none.
+    /// </summary>
+    string? ExecutionGroup { get; }
+
+    /// <summary>
+    /// How a failed firing is tried again; null for no retries.
+    /// </summary>
+    RetryPolicy? RetryPolicy { get; }
+
+    /// <summary>
+    /// Which retry of a failed firing this trigger fires; 0 for a regular fire.
+    /// </summary>
+    int RetryAttempt { get; }
+
+    PreferredNode PreferredNode { get; }
+
+    OverlapPolicy OverlapPolicy { get; }
+
+    /// <summary>
+    /// The trigger this one continues after; no parent for a trigger on its own schedule.
+    /// </summary>
+    TriggerContinuation Continuation { get; }
+
+    /// <summary>
     /// The first time after the given one (or after now) the schedule fires, regardless of calendars.
     /// </summary>
     DateTimeOffset? GetFireTimeAfter(DateTimeOffset? afterTime);

@@ -3,7 +3,7 @@ namespace Quartz.Dashboard;
 /// <summary>
 /// Display text shared by the pages.
 /// </summary>
-public static class DisplayValueHelper
+public static partial class DisplayValueHelper
 {
     /// <summary>
     /// "group.name", the same text the history filters accept.

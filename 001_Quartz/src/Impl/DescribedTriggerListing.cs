@@ -133,3 +133,12 @@ internal static class DescribedTriggerListing
         return new DescribedTriggerHeader(header, null, null);
     }
 }
+
+/// <summary>
+/// A scheduler that describes the triggers of a page itself, in place of
+/// <see cref="DescribedTriggerListing.Compose"/>.
+/// </summary>
+internal interface IScheduleDescribingScheduler
+{
+    ValueTask<PagedResult<DescribedTriggerHeader>> QueryDescribedTriggers(TriggerQuery query, CancellationToken cancellationToken = default);
+}

@@ -6,7 +6,7 @@ namespace Quartz.Dashboard.Services;
 /// <see cref="IQuartzApiClient"/> over the schedulers of this process, found by name in the
 /// <see cref="SchedulerRepository"/>.
 /// </summary>
-public class InProcessQuartzApiClient : IQuartzApiClient
+public partial class InProcessQuartzApiClient : IQuartzApiClient
 {
     private static readonly string Version = typeof(IScheduler).Assembly.GetName().Version?.ToString() ?? "unknown";
 

@@ -3,4 +3,4 @@ namespace Quartz.Dashboard.Services;
 /// <summary>
 /// Why and by whom a pause was asked for; stored with the pause as its <see cref="PauseInfo"/>.
 /// </summary>
-public sealed record PauseDetails(string? Reason, string? RequestedBy);
+public sealed partial record PauseDetails(string? Reason, string? RequestedBy);

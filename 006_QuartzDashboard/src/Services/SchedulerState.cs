@@ -6,7 +6,7 @@ namespace Quartz.Dashboard.Services;
 /// The scheduler a circuit works on, shared by every page of that circuit. Setting another
 /// <see cref="ActiveSchedulerName"/> raises <see cref="OnSchedulerChanged"/>.
 /// </summary>
-public class SchedulerState
+public partial class SchedulerState
 {
     private string? _activeSchedulerName;
 

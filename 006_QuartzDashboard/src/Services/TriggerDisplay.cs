@@ -1,4 +1,4 @@
-using System.Globalization;
+using Quartz.Impl.Triggers;
 
 namespace Quartz.Dashboard.Services;
 
@@ -17,12 +17,5 @@ public static class TriggerDisplay
     /// <summary>
     /// The cron expression (with its zone), or the interval and repeat count of a simple trigger.
     /// </summary>
-    public static string? ScheduleSummary(ITrigger trigger) => trigger switch
-    {
-        ICronTrigger cron => $"{cron.CronExpressionString} ({cron.TimeZone.Id})",
-        ISimpleTrigger { RepeatCount: 0 } => "once",
-        ISimpleTrigger simple => string.Create(CultureInfo.InvariantCulture, $"every {simple.RepeatInterval}")
-            + (simple.RepeatCount < 0 ? ", forever" : string.Create(CultureInfo.InvariantCulture, $", {simple.RepeatCount} more time(s)")),
-        _ => null
-    };
+    public static string? ScheduleSummary(ITrigger trigger) => ScheduleDescriber.Describe(trigger);
 }

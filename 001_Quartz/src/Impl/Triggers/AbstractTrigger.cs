@@ -39,6 +39,20 @@ public abstract partial class AbstractTrigger : ITrigger
 
     public bool MayFireAgain => NextFireTimeUtc.HasValue;
 
+    public int MisfireInstruction { get; set; }
+
+    public string? ExecutionGroup { get; set; }
+
+    public RetryPolicy? RetryPolicy { get; set; }
+
+    public int RetryAttempt { get; internal set; }
+
+    public PreferredNode PreferredNode { get; set; }
+
+    public OverlapPolicy OverlapPolicy { get; set; }
+
+    public TriggerContinuation Continuation { get; internal set; }
+
     public abstract DateTimeOffset? GetFireTimeAfter(DateTimeOffset? afterTime);
 
     /// <summary>
@@ -59,6 +73,16 @@ public abstract partial class AbstractTrigger : ITrigger
         PreviousFireTimeUtc = NextFireTimeUtc;
         var after = NextFireTimeUtc > now ? NextFireTimeUtc : now;
         NextFireTimeUtc = SkipExcluded(GetFireTimeAfter(after), calendar);
+    }
+
+    /// <summary>
+    /// A copy to change apart from this one; the copy has its own data map.
+    /// </summary>
+    internal AbstractTrigger Clone()
+    {
+        var copy = (AbstractTrigger) MemberwiseClone();
+        copy.JobDataMap = new JobDataMap(JobDataMap);
+        return copy;
     }
 
     internal DateTimeOffset? SkipExcluded(DateTimeOffset? time, ICalendar? calendar)

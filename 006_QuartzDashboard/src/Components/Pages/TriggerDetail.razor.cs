@@ -560,7 +560,7 @@ public class TriggerDetail : ComponentBase, IDisposable
             this._editedCronExpression = this._cronExpression ?? string.Empty;
             this._misfireName = TriggerDetailsForm.MisfireNameOf(this._trigger);
 
-            global::Quartz.TriggerKey? continuationParent = this._trigger.Continuation.Parent;
+            global::Quartz.TriggerKey? continuationParent = this._trigger?.Continuation.Parent;
             // TriggerState.None is taken to mean the parent no longer exists. The &&
             // short-circuits, so there is no extra call when the trigger has no parent.
             this._continuationParentExists = continuationParent is not null

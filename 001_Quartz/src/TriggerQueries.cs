@@ -1,0 +1,58 @@
+namespace Quartz;
+
+/// <summary>
+/// Reading a scheduler's triggers a page at a time, and many at once.
+/// </summary>
+public static class TriggerQueries
+{
+    /// <summary>
+    /// The triggers that match the query, ordered by group and name. A trigger removed while the page
+    /// is read is left out.
+    /// </summary>
+    public static ValueTask<PagedResult<TriggerHeader>> QueryTriggers(
+        this IScheduler scheduler,
+        TriggerQuery query,
+        CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        var matches = new List<TriggerHeader>();
+        var keys = scheduler.GetTriggerKeys()
+            .Where(key => Contains(key.Group, query.GroupContains) && Contains(key.Name, query.NameContains))
+            .OrderBy(key => key.Group, StringComparer.Ordinal)
+            .ThenBy(key => key.Name, StringComparer.Ordinal);
+        foreach (var key in keys)
+        {
+            if (scheduler.GetTrigger(key) is not { } trigger)
+            {
+                continue;
+            }
+            var state = scheduler.GetTriggerState(key);
+            if ((query.Job is null || trigger.JobKey.Equals(query.Job))
+                && (query.CalendarName is null || trigger.CalendarName == query.CalendarName)
+                && (query.State is null || state == query.State)
+                && (query.NextFireTimeBefore is null || trigger.NextFireTimeUtc < query.NextFireTimeBefore))
+            {
+                matches.Add(new TriggerHeader(key, trigger.JobKey, state));
+            }
+        }
+
+        var skip = Math.Max(0, query.Skip);
+        var page = matches.Skip(skip).Take(Math.Max(0, query.Take)).ToList();
+        return ValueTask.FromResult(new PagedResult<TriggerHeader>(page, query.Take > 0 && skip + page.Count < matches.Count, matches.Count));
+    }
+
+    /// <summary>
+    /// The triggers stored under the keys, in their order; a key with no trigger is left out.
+    /// </summary>
+    public static ValueTask<List<ITrigger>> GetTriggers(
+        this IScheduler scheduler,
+        IReadOnlyCollection<TriggerKey> keys,
+        CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        return ValueTask.FromResult(keys.Select(scheduler.GetTrigger).OfType<ITrigger>().ToList());
+    }
+
+    private static bool Contains(string value, string? part)
+        => string.IsNullOrEmpty(part) || value.Contains(part, StringComparison.OrdinalIgnoreCase);
+}
