@@ -529,6 +529,7 @@ public partial class Triggers : ComponentBase, IDisposable
                         builder.AddContent(261, DisplayValueHelper.FormatKey(continuesAfter.Group, continuesAfter.Name));
                         builder.CloseElement();
                     }
+                    builder.AddMarkupContent(262, $"<div class=\"qz-muted\">{System.Net.WebUtility.HtmlEncode(trigger.ScheduleSummary)}</div>");
                     builder.CloseElement();
 
                     builder.OpenElement(263, "td");
