@@ -1,18 +1,19 @@
 using Bunit;
+using Quartz;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 using Quartz.Dashboard.Components.Pages;
 using Quartz.Impl.Calendar;
 
-namespace Quartz.Dashboard.Tests;
+namespace Dashboard.Tests;
 
 /// <summary>
 /// The jobs of the trigger pages, through the pages and the in-process client over a real scheduler.
 /// </summary>
-public class TriggerPagesTests : TriggerScheduler
+public class TriggerPagesTests : TriggerTest
 {
     [Fact]
-    public void TriggersPageListsFiltersAndActsOnTriggers()
+    public void Triggers_page_lists_filters_and_acts_on_triggers()
     {
         Schedule("billing", "nightly", cron: "0 0 2 * * ?");
         Schedule("billing", "hourly");
@@ -44,7 +45,7 @@ public class TriggerPagesTests : TriggerScheduler
     }
 
     [Fact]
-    public void TriggerDetailShowsFieldsNextCronFiresAndPause()
+    public void Trigger_detail_shows_fields_next_cron_fires_and_pause()
     {
         Scheduler.AddCalendar("holidays", new CronCalendar(null, "* * * 25 DEC ?", TimeZoneInfo.Utc), false, false);
         Schedule("billing", "nightly", cron: "0 0 2 * * ?", calendar: "holidays");
@@ -66,7 +67,7 @@ public class TriggerPagesTests : TriggerScheduler
     }
 
     [Fact]
-    public void DetailsEditorSavesChangedFieldsAndListsThem()
+    public void Details_editor_saves_changed_fields_and_lists_them()
     {
         Scheduler.AddCalendar("holidays", new CronCalendar(null, "* * * 25 DEC ?", TimeZoneInfo.Utc), false, false);
         Schedule("billing", "nightly", cron: "0 0 2 * * ?");
@@ -92,7 +93,7 @@ public class TriggerPagesTests : TriggerScheduler
     }
 
     [Fact]
-    public void CronEditorReschedulesWithANewExpressionKeepingTheDetails()
+    public void Cron_editor_reschedules_with_a_new_expression_keeping_the_details()
     {
         Schedule("billing", "nightly", cron: "0 0 2 * * ?");
         Api.UpdateTriggerDetails(Scheduler.SchedulerName, Key("billing", "nightly"), new() { ExecutionGroup = "ledger", Priority = 9 });
@@ -107,7 +108,7 @@ public class TriggerPagesTests : TriggerScheduler
     }
 
     [Fact]
-    public void BackfillPreviewsCalendarAwareSlotsAndSchedulesTheMissingOnes()
+    public void Backfill_previews_calendar_aware_slots_and_schedules_the_missing_ones()
     {
         // Every hour from midnight; the calendar excludes 02:00.
         Scheduler.AddCalendar("no-two", new CronCalendar(null, "* * 2 * * ?", TimeZoneInfo.Utc), false, false);

@@ -1,16 +1,17 @@
 using Bunit;
+using Quartz;
 using Quartz.Dashboard.Components.Pages;
 using Quartz.Dashboard.Services;
 using Quartz.Impl;
 using Quartz.Impl.Calendar;
 
-namespace Quartz.Dashboard.Tests;
+namespace Dashboard.Tests;
 
 /// <summary>
 /// The rules the trigger pages rest on: what the details form refuses, which cron edits are refused,
 /// how backfills count and cap, how the listing filters, and the error and missing-trigger paths.
 /// </summary>
-public class TriggerRulesTests : TriggerScheduler
+public class TriggerRulesTests : TriggerTest
 {
     private static readonly DateTimeOffset Midnight = new(2026, 1, 1, 0, 0, 0, TimeSpan.Zero);
 
@@ -21,7 +22,7 @@ public class TriggerRulesTests : TriggerScheduler
     [InlineData("RetryPolicy", "exp;3;00:01:00;0.5", "Retry policy: '0.5' is not a factor of 1 or more.")]
     [InlineData("RetryPolicy", "list;soon", "Retry policy: 'soon' is not a delay; write hh:mm:ss.")]
     [InlineData("PreferredNodeMode", "node", "Preferred node: name the node, or choose another option.")]
-    public void DetailsFormRefusesInvalidFieldsAndSendsNothing(string field, string value, string error)
+    public void Details_form_refuses_invalid_fields_and_sends_nothing(string field, string value, string error)
     {
         var form = TriggerDetailsForm.From(Schedule("billing", "nightly", cron: "0 0 2 * * ?"));
         form.Description = "changed too";
@@ -34,7 +35,7 @@ public class TriggerRulesTests : TriggerScheduler
     }
 
     [Fact]
-    public void DetailsFormWithNothingChangedSendsNothingAndTheEditorSaysSo()
+    public void Details_form_with_nothing_changed_sends_nothing_and_the_editor_says_so()
     {
         var form = TriggerDetailsForm.From(Schedule("billing", "nightly", cron: "0 0 2 * * ?"));
         form.Priority = " 5 ";
@@ -48,7 +49,7 @@ public class TriggerRulesTests : TriggerScheduler
     }
 
     [Fact]
-    public void DetailsNamingACalendarNotHeldAreRefusedWholeAndShown()
+    public void Details_naming_a_calendar_not_held_are_refused_whole_and_shown()
     {
         Schedule("billing", "nightly", cron: "0 0 2 * * ?");
         var page = Render<TriggerDetail>(p => p.Add(x => x.Group, "billing").Add(x => x.Name, "nightly"));
@@ -67,7 +68,7 @@ public class TriggerRulesTests : TriggerScheduler
     [InlineData(null, "0 0 25 * * ?")]
     [InlineData("0 0 2 * * ?", "0 0 25 * * ?")]
     [InlineData("0 0 2 * * ?", "every day")]
-    public void CronEditsThatCannotBeBuiltAreRefusedAndChangeNothing(string? cron, string edited)
+    public void Cron_edits_that_cannot_be_built_are_refused_and_change_nothing(string? cron, string edited)
     {
         var trigger = Schedule("billing", "nightly", cron: cron);
 
@@ -83,7 +84,7 @@ public class TriggerRulesTests : TriggerScheduler
     }
 
     [Fact]
-    public void BackfillWalkStopsAtItsCapAndChargesExcludedTimesToIt()
+    public void Backfill_walk_stops_at_its_cap_and_charges_excluded_times_to_it()
     {
         var hourly = Schedule("billing", "hourly", start: Midnight);
         var noTwo = new CronCalendar(null, "* * 2 * * ?", TimeZoneInfo.Utc);
@@ -105,7 +106,7 @@ public class TriggerRulesTests : TriggerScheduler
     [InlineData(0, 1, "Max slots must be 1 or more.")]
     [InlineData(5, 6, "The range holds 6 slots, more than the 5 allowed.")]
     [InlineData(100_000, 200_000, "The range holds more than 100000 slots, more than the 100000 allowed.")]
-    public void BackfillsHoldingTooManySlotsAreRefusedAndScheduleNothing(int maxSlots, int hours, string error)
+    public void Backfills_holding_too_many_slots_are_refused_and_schedule_nothing(int maxSlots, int hours, string error)
     {
         Schedule("billing", "hourly", start: Midnight);
 
@@ -117,7 +118,7 @@ public class TriggerRulesTests : TriggerScheduler
     }
 
     [Fact]
-    public async Task TriggerListingFiltersByJobCalendarStateAndNextFireAndPages()
+    public async Task Trigger_listing_filters_by_job_calendar_state_and_next_fire_and_pages()
     {
         Scheduler.AddCalendar("holidays", new CronCalendar(null, "* * * 25 DEC ?", TimeZoneInfo.Utc), false, false);
         for (var i = 0; i < 5; i++)
@@ -138,7 +139,7 @@ public class TriggerRulesTests : TriggerScheduler
     }
 
     [Fact]
-    public async Task BatchPauseAndResumeReportOnlyTheTriggersTheyChanged()
+    public async Task Batch_pause_and_resume_report_only_the_triggers_they_changed()
     {
         Schedule("billing", "a");
         Schedule("billing", "b");
@@ -156,7 +157,7 @@ public class TriggerRulesTests : TriggerScheduler
     }
 
     [Fact]
-    public void TriggerInTheErrorStateIsResetFromTheDetailPage()
+    public void Trigger_in_the_error_state_is_reset_from_the_detail_page()
     {
         var trigger = TriggerBuilder.Create().WithIdentity("broken", "billing").StartNow()
             .WithSimpleSchedule(s => s.WithIntervalInSeconds(3600).RepeatForever()).Build();
@@ -174,7 +175,7 @@ public class TriggerRulesTests : TriggerScheduler
     }
 
     [Fact]
-    public void TriggerDetailOfAMissingTriggerSaysNotFound()
+    public void Trigger_detail_of_a_missing_trigger_says_not_found()
     {
         var page = Render<TriggerDetail>(p => p.Add(x => x.Group, "billing").Add(x => x.Name, "gone"));
 

@@ -22,6 +22,16 @@ public partial class StdScheduler
     }
 
     /// <summary>
+    /// Resumes the trigger, as <see cref="ResumeTrigger(TriggerKey)"/> does, and forgets the pause kept
+    /// for it, so a later pause without details shows none.
+    /// </summary>
+    public void ResumeTriggerForgettingPause(TriggerKey triggerKey)
+    {
+        ResumeTrigger(triggerKey);
+        triggerPauses.TryRemove(triggerKey, out _);
+    }
+
+    /// <summary>
     /// Lets a trigger in the error state fire again; false when it is not in that state.
     /// </summary>
     public bool ResetTriggerFromErrorState(TriggerKey triggerKey)

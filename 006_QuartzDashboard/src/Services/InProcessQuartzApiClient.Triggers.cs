@@ -262,7 +262,14 @@ public partial class InProcessQuartzApiClient
         {
             return false;
         }
-        scheduler.ResumeTrigger(key);
+        if (scheduler is StdScheduler std)
+        {
+            std.ResumeTriggerForgettingPause(key);
+        }
+        else
+        {
+            scheduler.ResumeTrigger(key);
+        }
         return true;
     }
 }
