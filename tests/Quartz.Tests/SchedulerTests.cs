@@ -204,6 +204,9 @@ public class SchedulerTests : IDisposable
         Assert.Equal(later.AddHours(1), scheduler.RescheduleJob(first.Key, replacement));
         Assert.Equal(job.Key, replacement.JobKey);
         Assert.Null(scheduler.RescheduleJob(first.Key, TriggerBuilder.Create().Build()));
+        Assert.Throws<SchedulerException>(() => scheduler.RescheduleJob(replacement.Key,
+            TriggerBuilder.Create().StartAt(later).EndAt(later.AddSeconds(-1)).Build()));
+        Assert.True(scheduler.CheckExists(replacement.Key));
 
         Assert.True(scheduler.UnscheduleJob(second.Key));
         Assert.True(scheduler.CheckExists(job.Key));

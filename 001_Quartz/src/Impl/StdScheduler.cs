@@ -160,8 +160,19 @@ public partial class StdScheduler : IScheduler
             }
             var replacement = (AbstractTrigger) newTrigger;
             replacement.JobKey = old.JobKey;
+            var state = triggerStates[triggerKey];
             RemoveTrigger(triggerKey);
-            return StoreTrigger(replacement, jobs[old.JobKey]);
+            try
+            {
+                return StoreTrigger(replacement, jobs[old.JobKey]);
+            }
+            catch (SchedulerException)
+            {
+                // A replacement that is refused leaves the stored trigger in place.
+                triggers[triggerKey] = old;
+                triggerStates[triggerKey] = state;
+                throw;
+            }
         }
     }
 

@@ -172,16 +172,7 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
         var headers = scheduler.GetTriggersOfJob(new JobKey(job.Name, job.Group))
             .OrderBy(trigger => trigger.Key.Group, StringComparer.Ordinal)
             .ThenBy(trigger => trigger.Key.Name, StringComparer.Ordinal)
-            .Select(trigger => new TriggerHeaderDto(
-                trigger.Key.Group,
-                trigger.Key.Name,
-                TriggerDisplay.TypeName(trigger),
-                TriggerDisplay.ScheduleSummary(trigger) ?? string.Empty,
-                scheduler.GetTriggerState(trigger.Key),
-                ExecutionGroup: string.Empty)
-            {
-                Pause = (scheduler as StdScheduler)?.GetTriggerPause(trigger.Key)
-            })
+            .Select(trigger => HeaderOf(scheduler, trigger, scheduler.GetTriggerState(trigger.Key)))
             .ToList();
         return ValueTask.FromResult<IEnumerable<TriggerHeaderDto>>(headers);
     }

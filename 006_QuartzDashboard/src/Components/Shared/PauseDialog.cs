@@ -69,7 +69,8 @@ public class PauseDialog : ComponentBase
         builder.AddAttribute(16, "class", "qz-input");
         builder.AddAttribute(17, "data-testid", "pause-reason");
         builder.AddAttribute(18, "value", _reason);
-        builder.AddAttribute(19, "oninput", EventCallback.Factory.Create<ChangeEventArgs>(this, e => _reason = e.Value?.ToString() ?? string.Empty));
+        builder.AddAttribute(19, "oninput", EventCallback.Factory.CreateBinder(this, value => _reason = value, _reason));
+        builder.SetUpdatesAttributeName("value");
         builder.CloseElement();
         builder.CloseElement();
 
