@@ -64,7 +64,17 @@ public interface IJobExecutionContext
     string FireInstanceId { get; }
 
     /// <summary>
-    /// Cancelled when the scheduler shuts down.
+    /// Cancelled when the scheduler shuts down or the firing is interrupted.
     /// </summary>
     CancellationToken CancellationToken { get; }
+
+    /// <summary>
+    /// How long the job ran; zero until it has returned.
+    /// </summary>
+    TimeSpan JobRunTime { get; }
+
+    /// <summary>
+    /// Tells how far the job has got (percent done, and a line of text), shown with the firing while it runs.
+    /// </summary>
+    void ReportProgress(int percent, string? message = null);
 }

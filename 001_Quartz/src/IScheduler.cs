@@ -124,4 +124,20 @@ public interface IScheduler
     IReadOnlyList<string> GetCalendarNames();
 
     IReadOnlyList<IJobExecutionContext> GetCurrentlyExecutingJobs();
+
+    /// <summary>
+    /// The listeners told about the scheduler's firings.
+    /// </summary>
+    IListenerManager ListenerManager { get; }
+
+    /// <summary>
+    /// The firings in flight: from the moment the scheduler takes a trigger until its job has run.
+    /// </summary>
+    IReadOnlyList<FireInstance> QueryFireInstances();
+
+    /// <summary>
+    /// Cancels the firing's <see cref="IJobExecutionContext.CancellationToken"/>.
+    /// </summary>
+    /// <returns>False when the firing is no longer in flight.</returns>
+    bool InterruptFireInstance(string fireInstanceId);
 }

@@ -39,7 +39,7 @@ public class ObjectAlreadyExistsException : JobPersistenceException
 /// <summary>
 /// Throw helpers, so callers keep their flow analysis.
 /// </summary>
-internal static class Throw
+internal static partial class Throw
 {
     [DoesNotReturn]
     public static void JobPersistenceException(string message) => throw new JobPersistenceException(message);

@@ -6,11 +6,6 @@ namespace Quartz.HttpApiContract;
 // Request DTOs.
 
 /// <summary>
-/// Shared wire type for a <see cref="JobKey"/> or <see cref="TriggerKey"/>.
-/// </summary>
-public record KeyDto(string Group, string Name);
-
-/// <summary>
 /// Selects jobs either by exact keys or by group pattern. Both members are nullable so a caller can
 /// leave out the selector it does not use.
 /// </summary>

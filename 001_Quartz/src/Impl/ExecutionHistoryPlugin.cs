@@ -39,8 +39,8 @@ internal sealed class ExecutionHistoryPlugin : ISchedulerPlugin, IJobListener, I
             concrete.scheduler.resources.ExecutionHistory = Store;
         }
 
-        scheduler.ListenerManager.AddJobListener(this, Matchers.AllJobs());
-        scheduler.ListenerManager.AddTriggerListener(this, Matchers.AllTriggers());
+        scheduler.ListenerManager.AddJobListener(this, Quartz.Matchers.AllJobs());
+        scheduler.ListenerManager.AddTriggerListener(this, Quartz.Matchers.AllTriggers());
         return ValueTask.CompletedTask;
     }
 
@@ -175,7 +175,7 @@ internal sealed class ExecutionHistoryPlugin : ISchedulerPlugin, IJobListener, I
     /// is not derivable from the first, because a job that never set the entry is the
     /// ordinary case and says nothing.
     /// </summary>
-    internal static (string? Input, bool Overridden) RecordedInput(IJobExecutionContext context, ExecutionHistoryOptions? bounds)
+    internal static (string? Input, bool InputTooLarge) RecordedInput(IJobExecutionContext context, ExecutionHistoryOptions? bounds)
     {
         // Only a string value is recorded. A missing key or a non-string value gives (null,
         // false), the same as recording switched off.

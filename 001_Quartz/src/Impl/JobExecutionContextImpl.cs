@@ -36,4 +36,33 @@ public class JobExecutionContextImpl : IJobExecutionContext
     public string FireInstanceId { get; } = Guid.NewGuid().ToString("N");
 
     public CancellationToken CancellationToken { get; }
+
+    public TimeSpan JobRunTime { get; internal set; }
+
+    public FireInstanceState State { get; internal set; } = FireInstanceState.Acquired;
+
+    public int? Progress { get; private set; }
+
+    public string? ProgressMessage { get; private set; }
+
+    /// <summary>
+    /// Cancels <see cref="CancellationToken"/> when the firing is interrupted.
+    /// </summary>
+    internal CancellationTokenSource? Interruption { get; init; }
+
+    /// <summary>
+    /// The misfire the execution history recorded for this firing, if it was vetoed.
+    /// </summary>
+    internal MisfireHistoryEntry? RecordedMisfire { get; set; }
+
+    /// <summary>
+    /// The run the execution history recorded for this firing.
+    /// </summary>
+    internal ExecutionHistoryEntry? RecordedExecution { get; set; }
+
+    public void ReportProgress(int percent, string? message = null)
+    {
+        ProgressMessage = message;
+        Progress = percent;
+    }
 }

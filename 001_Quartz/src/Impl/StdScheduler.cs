@@ -53,6 +53,7 @@ public partial class StdScheduler : IScheduler
             schedulerThread.Paused = false;
         }
         Log.Info($"Scheduler {SchedulerName} started.");
+        NotifySchedulerListeners(SchedulerStatus.Running);
     }
 
     public void Standby()
@@ -60,6 +61,7 @@ public partial class StdScheduler : IScheduler
         if (schedulerThread is not null)
         {
             schedulerThread.Paused = true;
+            NotifySchedulerListeners(SchedulerStatus.Standby);
         }
     }
 
@@ -78,6 +80,7 @@ public partial class StdScheduler : IScheduler
         shutdownSource.Cancel();
         threadPool.Shutdown(waitForJobsToComplete);
         SchedulerRepository.Instance.Remove(this);
+        NotifySchedulerListeners(SchedulerStatus.Shutdown);
     }
 
     public DateTimeOffset ScheduleJob(IJobDetail jobDetail, ITrigger trigger)
@@ -336,8 +339,17 @@ public partial class StdScheduler : IScheduler
 
             var jobDetail = jobs[next.JobKey];
             var scheduledFireTime = next.NextFireTimeUtc;
+            if (scheduledFireTime < DateTimeOffset.UtcNow - MisfireThreshold)
+            {
+                NotifyTriggerMisfired(next);
+            }
             next.Triggered(CalendarOf(next), DateTimeOffset.UtcNow);
-            var firing = new JobExecutionContextImpl(this, jobDetail, next, scheduledFireTime, shutdownSource.Token);
+            var interruption = CancellationTokenSource.CreateLinkedTokenSource(shutdownSource.Token);
+            var firing = new JobExecutionContextImpl(this, jobDetail, next, scheduledFireTime, interruption.Token)
+            {
+                Interruption = interruption
+            };
+            firings[firing.FireInstanceId] = firing;
             if (!next.MayFireAgain)
             {
                 RemoveTrigger(next.Key);
@@ -353,12 +365,13 @@ public partial class StdScheduler : IScheduler
     }
 
     /// <summary>
-    /// Runs one firing on the calling pool thread. A job that throws is logged; one whose class cannot be made puts
-    /// its trigger in the error state.
+    /// Runs one firing on the calling pool thread, telling the listeners. A job that throws is logged; one whose
+    /// class cannot be made puts its trigger in the error state.
     /// </summary>
     internal void RunJob(JobExecutionContextImpl context)
     {
         executingJobs[context.FireInstanceId] = context;
+        context.State = FireInstanceState.Executing;
         try
         {
             IJob job;
@@ -373,9 +386,17 @@ public partial class StdScheduler : IScheduler
                 {
                     SetStatesLocked(TriggerOrNone(context.Trigger.Key), null, TriggerState.Error);
                 }
+                NotifyTriggerComplete(context, SchedulerInstruction.SetTriggerError);
                 return;
             }
 
+            NotifyTriggerFired(context);
+            if (VetoedByListeners(context))
+            {
+                return;
+            }
+            NotifyJobToBeExecuted(context);
+            JobExecutionException? jobException = null;
             try
             {
                 job.Execute(context);
@@ -383,11 +404,17 @@ public partial class StdScheduler : IScheduler
             catch (Exception e)
             {
                 Log.Error($"Job {context.JobDetail.Key} threw an unhandled Exception: ", e);
+                jobException = e as JobExecutionException ?? new JobExecutionException(e);
             }
+            context.JobRunTime = DateTimeOffset.UtcNow - context.FireTimeUtc;
+            NotifyJobWasExecuted(context, jobException);
+            NotifyTriggerComplete(context, SchedulerInstruction.NoInstruction);
         }
         finally
         {
             executingJobs.TryRemove(context.FireInstanceId, out _);
+            firings.TryRemove(context.FireInstanceId, out _);
+            context.Interruption?.Dispose();
             if (context.JobDetail.ConcurrentExecutionDisallowed)
             {
                 lock (storeLock)

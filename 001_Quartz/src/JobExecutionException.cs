@@ -1,0 +1,15 @@
+namespace Quartz;
+
+/// <summary>
+/// What a job's run ended with when the job threw.
+/// </summary>
+public class JobExecutionException : SchedulerException
+{
+    public JobExecutionException(string message) : base(message)
+    {
+    }
+
+    public JobExecutionException(Exception cause) : base(cause.Message, cause)
+    {
+    }
+}
