@@ -1,5 +1,3 @@
-using System.Diagnostics.CodeAnalysis;
-
 namespace Quartz;
 
 /// <summary>
@@ -26,11 +24,13 @@ public static class ExecutionLimits
         => executionGroup ?? (usesTriggerGroupWhenUnset ? triggerGroup : string.Empty);
 
     /// <summary>
-    /// Whether <paramref name="key"/> is a prefix rule, a prefix followed by "*"; "*" alone is the catch-all.
+    /// Whether <paramref name="key"/> is a prefix rule, a prefix followed by "*" ("" otherwise); "*" alone is the
+    /// catch-all.
     /// </summary>
-    public static bool TryReadPrefixKey(string key, [NotNullWhen(true)] out string? prefix)
+    public static bool TryReadPrefixKey(string key, out string prefix)
     {
-        prefix = key.Length > 1 && key.EndsWith('*') ? key[..^1] : null;
-        return prefix is not null;
+        var isPrefix = key.Length > 1 && key.EndsWith('*');
+        prefix = isPrefix ? key[..^1] : string.Empty;
+        return isPrefix;
     }
 }

@@ -3,6 +3,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Quartz.Dashboard.Components;
 using Quartz.Dashboard.Services;
+using Quartz.Extensibility;
+using Quartz.Impl;
 
 namespace Quartz.Dashboard;
 
@@ -30,6 +32,9 @@ public static class QuartzDashboardExtensions
         services.TryAddSingleton<SchedulerAuthorization>();
         services.TryAddScoped<SchedulerState>();
         services.TryAddScoped<ToastService>();
+        services.AddOptions<ExecutionHistoryOptions>();
+        services.TryAddSingleton<IExecutionHistoryStore, InMemoryExecutionHistoryStore>();
+        services.TryAddSingleton<ISchedulerEventSource, InProcessSchedulerEventSource>();
         return services;
     }
 
@@ -41,6 +46,12 @@ public static class QuartzDashboardExtensions
         app.UseAntiforgery();
         app.MapStaticAssets();
         app.MapRazorComponents<App>().AddInteractiveServerRenderMode();
+        // The schedulers already running record their history from now on; one made later does once the
+        // dashboard has found it.
+        foreach (var scheduler in SchedulerRepository.Instance.LookupAll().OfType<StdScheduler>())
+        {
+            scheduler.RecordExecutionHistory(app.Services);
+        }
         return app;
     }
 }

@@ -60,6 +60,21 @@ public partial class StdScheduler
     }
 
     /// <summary>
+    /// Pauses every trigger, as <see cref="PauseAll()"/> does, and keeps <paramref name="pause"/> for each.
+    /// </summary>
+    public void PauseAll(PauseInfo pause)
+    {
+        PauseAll();
+        foreach (var trigger in AllTriggers())
+        {
+            if (GetTriggerState(trigger.Key) == TriggerState.Paused)
+            {
+                triggerPauses[trigger.Key] = pause;
+            }
+        }
+    }
+
+    /// <summary>
     /// Has the scheduler record its runs and misfires into the <see cref="IExecutionHistoryStore"/> of
     /// <paramref name="services"/>, bounded by its <see cref="ExecutionHistoryOptions"/>; a scheduler that
     /// records already goes on as it is.

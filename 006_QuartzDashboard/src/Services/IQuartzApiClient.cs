@@ -5,7 +5,7 @@ namespace Quartz.Dashboard.Services;
 /// A method returning <see cref="ValueTask"/> throws when its target is missing; one returning
 /// <c>ValueTask&lt;bool&gt;</c> returns false for a target that no longer exists.
 /// </summary>
-public interface IQuartzApiClient
+public partial interface IQuartzApiClient
 {
     ValueTask<List<SchedulerHeaderDto>> GetSchedulers();
 

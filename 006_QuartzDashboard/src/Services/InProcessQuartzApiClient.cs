@@ -6,7 +6,7 @@ namespace Quartz.Dashboard.Services;
 /// <see cref="IQuartzApiClient"/> over the schedulers of this process, found by name in the
 /// <see cref="SchedulerRepository"/>.
 /// </summary>
-public class InProcessQuartzApiClient : IQuartzApiClient
+public partial class InProcessQuartzApiClient : IQuartzApiClient
 {
     private static readonly string Version = typeof(IScheduler).Assembly.GetName().Version?.ToString() ?? "unknown";
 
@@ -194,9 +194,9 @@ public class InProcessQuartzApiClient : IQuartzApiClient
     public ValueTask<bool> DeleteCalendar(string schedulerName, string name)
         => ValueTask.FromResult(Find(schedulerName).DeleteCalendar(name));
 
-    private static IScheduler Find(string schedulerName)
-        => SchedulerRepository.Instance.Lookup(schedulerName)
-           ?? throw new SchedulerException($"No scheduler named '{schedulerName}' runs in this process.");
+    private IScheduler Find(string schedulerName)
+        => Recording(SchedulerRepository.Instance.Lookup(schedulerName)
+           ?? throw new SchedulerException($"No scheduler named '{schedulerName}' runs in this process."));
 
     private static SchedulerStatus StatusOf(IScheduler scheduler)
     {

@@ -45,6 +45,11 @@ public class SchedulerState
     /// </summary>
     public string SelectedTimeZoneId { get; set; } = TimeZoneInfo.Utc.Id;
 
+    /// <summary>
+    /// Tells the pages that the active scheduler changed state, so they load again.
+    /// </summary>
+    public void NotifyChanged() => OnSchedulerChanged?.Invoke(this, EventArgs.Empty);
+
     public SchedulerHeaderDto? Find(string? schedulerName)
         => AvailableSchedulers.FirstOrDefault(scheduler => string.Equals(scheduler.SchedulerName, schedulerName, StringComparison.Ordinal));
 
