@@ -20,10 +20,11 @@ public abstract class DashboardTest : BunitContext
 
     protected DashboardTest()
     {
-        // What AddQuartzDashboard() registers for the pages; the framework's own server services stay
-        // bunit's.
+        // What AddQuartzDashboard() registers for the pages and the scheduler's history and events; the
+        // framework's own server services stay bunit's.
         var registered = new ServiceCollection().AddQuartzDashboard();
-        foreach (var service in registered.Where(d => d.ServiceType.Assembly == typeof(QuartzDashboardOptions).Assembly))
+        foreach (var service in registered.Where(d => d.ServiceType.Assembly == typeof(QuartzDashboardOptions).Assembly
+                                                      || d.ServiceType.Assembly == typeof(IScheduler).Assembly))
         {
             Services.Add(service);
         }
