@@ -50,7 +50,6 @@ public static class QuartzDashboardExtensions
         // Addresses below "/quartz" that no page claims still get the dashboard, which shows its
         // not-found page inside the layout.
         app.MapGet(DashboardLink.PathPrefix + "/{**path}", () => new RazorComponentResult<App>());
-        app.MapGet(DashboardLink.PathPrefix, () => new RazorComponentResult<App>());
         // The schedulers already running record their history from now on; one made later does once the
         // dashboard has found it.
         foreach (var scheduler in SchedulerRepository.Instance.LookupAll().OfType<StdScheduler>())
