@@ -4,6 +4,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Quartz.Dashboard.Components;
 using Quartz.Dashboard.Services;
+using Quartz.Extensibility;
+using Quartz.Impl;
 
 namespace Quartz.Dashboard;
 
@@ -31,6 +33,9 @@ public static class QuartzDashboardExtensions
         services.TryAddSingleton<SchedulerAuthorization>();
         services.TryAddScoped<SchedulerState>();
         services.TryAddScoped<ToastService>();
+        services.AddOptions<ExecutionHistoryOptions>();
+        services.TryAddSingleton<IExecutionHistoryStore, InMemoryExecutionHistoryStore>();
+        services.TryAddSingleton<ISchedulerEventSource, InProcessSchedulerEventSource>();
         return services;
     }
 
@@ -45,7 +50,12 @@ public static class QuartzDashboardExtensions
         // Addresses below "/quartz" that no page claims still get the dashboard, which shows its
         // not-found page inside the layout.
         app.MapGet(DashboardLink.PathPrefix + "/{**path}", () => new RazorComponentResult<App>());
-        app.MapGet(DashboardLink.PathPrefix, () => new RazorComponentResult<App>());
+        // The schedulers already running record their history from now on; one made later does once the
+        // dashboard has found it.
+        foreach (var scheduler in SchedulerRepository.Instance.LookupAll().OfType<StdScheduler>())
+        {
+            scheduler.RecordExecutionHistory(app.Services);
+        }
         return app;
     }
 }

@@ -192,9 +192,9 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
     public ValueTask<bool> DeleteCalendar(string schedulerName, string name)
         => ValueTask.FromResult(Find(schedulerName).DeleteCalendar(name));
 
-    private static IScheduler Find(string schedulerName)
-        => SchedulerRepository.Instance.Lookup(schedulerName)
-           ?? throw new SchedulerException($"No scheduler named '{schedulerName}' runs in this process.");
+    private IScheduler Find(string schedulerName)
+        => Recording(SchedulerRepository.Instance.Lookup(schedulerName)
+           ?? throw new SchedulerException($"No scheduler named '{schedulerName}' runs in this process."));
 
     private static SchedulerStatus StatusOf(IScheduler scheduler)
     {
