@@ -54,11 +54,20 @@ public interface ITriggerListener
 }
 
 /// <summary>
-/// Told when the scheduler starts, stands by or shuts down.
+/// Told when the scheduler starts, stands by or shuts down, and when a trigger is scheduled, unscheduled, paused
+/// or resumed.
 /// </summary>
 public interface ISchedulerListener
 {
     ValueTask SchedulerStateChanged(SchedulerStatus status, CancellationToken cancellationToken = default);
+
+    ValueTask JobScheduled(ITrigger trigger, CancellationToken cancellationToken = default);
+
+    ValueTask JobUnscheduled(TriggerKey triggerKey, CancellationToken cancellationToken = default);
+
+    ValueTask TriggerPaused(TriggerKey triggerKey, CancellationToken cancellationToken = default);
+
+    ValueTask TriggerResumed(TriggerKey triggerKey, CancellationToken cancellationToken = default);
 }
 
 /// <summary>

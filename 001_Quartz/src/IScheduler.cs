@@ -123,8 +123,6 @@ public interface IScheduler
 
     IReadOnlyList<string> GetCalendarNames();
 
-    IReadOnlyList<IJobExecutionContext> GetCurrentlyExecutingJobs();
-
     /// <summary>
     /// The listeners told about the scheduler's firings.
     /// </summary>

@@ -27,6 +27,8 @@ public class PageTests : DashboardTest
         var row = page.FindAll("tr").Single(tr => tr.TextContent.Contains("pages-sched-b"));
         Assert.Contains("Running", row.TextContent);
         Assert.Contains("StdScheduler", row.TextContent);
+        Assert.Matches(@"\d{4}-\d\d-\d\d \d\d:\d\d:\d\dZ", row.TextContent);
+        Assert.Contains(row.QuerySelectorAll("td"), cell => cell.TextContent == "0");
 
         row.QuerySelector("a")!.Click();
         Assert.Equal("pages-sched-b", State.ActiveSchedulerName);

@@ -137,6 +137,11 @@ public class RunsPageTests : DashboardTest
         page.WaitForAssertion(() => Assert.Contains("JobWasExecuted", page.Find(".qz-live-events").TextContent), Wait);
         Assert.Contains("TriggerFired", page.Find(".qz-live-events").TextContent);
         Assert.Contains("g.quick", page.Markup);
+        var later = TriggerBuilder.Create().ForJob(new JobKey("quick", "g")).StartAt(DateTimeOffset.UtcNow.AddHours(1)).Build();
+        scheduler.ScheduleJob(later);
+        scheduler.PauseTrigger(later.Key);
+        page.WaitForAssertion(() => Assert.Contains("TriggerPaused", page.Find(".qz-live-events").TextContent), Wait);
+        Assert.Contains("JobScheduled", page.Find(".qz-live-events").TextContent);
 
         Button(page, "None").Click();
         page.Find("#qz-live-filter-JobWasExecuted").Change(true);

@@ -14,4 +14,16 @@ public partial class StdScheduler
     /// How many jobs the pool runs at once.
     /// </summary>
     public int ThreadPoolSize => threadPool.MaxConcurrency;
+
+    /// <summary>
+    /// When the scheduler was first started; null before that.
+    /// </summary>
+    public DateTimeOffset? RunningSince { get; private set; }
+
+    /// <summary>
+    /// How many jobs have run to their end.
+    /// </summary>
+    public long JobsExecuted => Interlocked.Read(ref jobsExecuted);
+
+    private long jobsExecuted;
 }

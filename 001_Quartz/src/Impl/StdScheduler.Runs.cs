@@ -93,11 +93,13 @@ public partial class StdScheduler
         }
     }
 
-    private void NotifySchedulerListeners(SchedulerStatus status)
+    private void NotifySchedulerListeners(SchedulerStatus status) => NotifySchedulerListeners(listener => listener.SchedulerStateChanged(status));
+
+    private void NotifySchedulerListeners(Func<ISchedulerListener, ValueTask> call)
     {
         foreach (var listener in listenerManager.SchedulerListeners)
         {
-            Notify(() => listener.SchedulerStateChanged(status));
+            Notify(() => call(listener));
         }
     }
 

@@ -1,5 +1,3 @@
-using System.Collections.Concurrent;
-
 using Quartz.Core;
 using Quartz.Impl.Triggers;
 
@@ -19,7 +17,6 @@ public partial class StdScheduler : IScheduler
     private readonly Dictionary<TriggerKey, TriggerState> triggerStates = new();
     private readonly Dictionary<string, ICalendar> calendars = new();
     private readonly HashSet<JobKey> blockedJobs = new();
-    private readonly ConcurrentDictionary<string, IJobExecutionContext> executingJobs = new();
     private readonly CancellationTokenSource shutdownSource = new();
     private readonly TaskSchedulingThreadPool threadPool;
     private QuartzSchedulerThread? schedulerThread;
@@ -51,6 +48,7 @@ public partial class StdScheduler : IScheduler
             }
             schedulerThread ??= new QuartzSchedulerThread(this, threadPool);
             schedulerThread.Paused = false;
+            RunningSince ??= DateTimeOffset.UtcNow;
         }
         Log.Info($"Scheduler {SchedulerName} started.");
         NotifySchedulerListeners(SchedulerStatus.Running);
@@ -134,6 +132,7 @@ public partial class StdScheduler : IScheduler
             foreach (var trigger in TriggersOf(jobKey))
             {
                 RemoveTrigger(trigger.Key);
+                NotifySchedulerListeners(listener => listener.JobUnscheduled(trigger.Key));
             }
             return jobs.Remove(jobKey);
         }
@@ -149,6 +148,7 @@ public partial class StdScheduler : IScheduler
             }
             RemoveTrigger(triggerKey);
             RemoveOrphanedJob(trigger.JobKey);
+            NotifySchedulerListeners(listener => listener.JobUnscheduled(triggerKey));
             return true;
         }
     }
@@ -327,8 +327,6 @@ public partial class StdScheduler : IScheduler
         }
     }
 
-    public IReadOnlyList<IJobExecutionContext> GetCurrentlyExecutingJobs() => executingJobs.Values.ToList();
-
     /// <summary>
     /// The trigger due first, or when none is due by <paramref name="noLaterThan"/>, the time the next one is due
     /// (null with no trigger at all). A due trigger is moved to its next fire time and handed back with the
@@ -381,7 +379,6 @@ public partial class StdScheduler : IScheduler
     /// </summary>
     internal void RunJob(JobExecutionContextImpl context)
     {
-        executingJobs[context.FireInstanceId] = context;
         context.State = FireInstanceState.Executing;
         try
         {
@@ -418,12 +415,12 @@ public partial class StdScheduler : IScheduler
                 jobException = e as JobExecutionException ?? new JobExecutionException(e);
             }
             context.JobRunTime = DateTimeOffset.UtcNow - context.FireTimeUtc;
+            Interlocked.Increment(ref jobsExecuted);
             NotifyJobWasExecuted(context, jobException);
             NotifyTriggerComplete(context, SchedulerInstruction.NoInstruction);
         }
         finally
         {
-            executingJobs.TryRemove(context.FireInstanceId, out _);
             firings.TryRemove(context.FireInstanceId, out _);
             context.Interruption?.Dispose();
             if (context.JobDetail.ConcurrentExecutionDisallowed)
@@ -449,6 +446,7 @@ public partial class StdScheduler : IScheduler
         triggers[trigger.Key] = trigger;
         triggerStates[trigger.Key] = blockedJobs.Contains(jobDetail.Key) ? TriggerState.Blocked : TriggerState.Normal;
         schedulerThread?.SignalSchedulingChange();
+        NotifySchedulerListeners(listener => listener.JobScheduled(trigger));
         return first;
     }
 
@@ -514,10 +512,12 @@ public partial class StdScheduler : IScheduler
                 if (state == TriggerState.Paused && triggerStates[trigger.Key] is TriggerState.Normal or TriggerState.Blocked)
                 {
                     triggerStates[trigger.Key] = TriggerState.Paused;
+                    NotifySchedulerListeners(listener => listener.TriggerPaused(trigger.Key));
                 }
                 else if (state == TriggerState.Normal && triggerStates[trigger.Key] == TriggerState.Paused)
                 {
                     triggerStates[trigger.Key] = resumed;
+                    NotifySchedulerListeners(listener => listener.TriggerResumed(trigger.Key));
                 }
             }
         }

@@ -38,8 +38,8 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
             JobStoreTypeName: scheduler.GetType().AssemblyQualifiedName ?? scheduler.GetType().Name,
             ThreadPoolTypeName: std?.ThreadPoolType.AssemblyQualifiedName,
             ThreadPoolSize: std?.ThreadPoolSize ?? 0,
-            RunningSince: null,
-            JobsExecuted: null,
+            std?.RunningSince,
+            std?.JobsExecuted,
             Version,
             scheduler.SchedulerInstanceId);
         return ValueTask.FromResult(detail);

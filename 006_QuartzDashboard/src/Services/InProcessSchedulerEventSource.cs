@@ -95,6 +95,18 @@ public class InProcessSchedulerEventSource : ISchedulerEventSource
         public ValueTask SchedulerStateChanged(SchedulerStatus status, CancellationToken cancellationToken = default)
             => Raise(new SchedulerEvent(SchedulerEventKind.SchedulerStateChanged, DateTimeOffset.UtcNow, schedulerInstanceId) { Status = status });
 
+        public ValueTask JobScheduled(ITrigger trigger, CancellationToken cancellationToken = default)
+            => Raise(Of(SchedulerEventKind.JobScheduled, trigger));
+
+        public ValueTask JobUnscheduled(TriggerKey triggerKey, CancellationToken cancellationToken = default)
+            => Raise(Of(SchedulerEventKind.JobUnscheduled, triggerKey));
+
+        public ValueTask TriggerPaused(TriggerKey triggerKey, CancellationToken cancellationToken = default)
+            => Raise(Of(SchedulerEventKind.TriggerPaused, triggerKey));
+
+        public ValueTask TriggerResumed(TriggerKey triggerKey, CancellationToken cancellationToken = default)
+            => Raise(Of(SchedulerEventKind.TriggerResumed, triggerKey));
+
         private SchedulerEvent Of(SchedulerEventKind kind, IJobExecutionContext context)
             => Of(kind, context.Trigger) with { FireInstanceId = context.FireInstanceId };
 
@@ -104,6 +116,9 @@ public class InProcessSchedulerEventSource : ISchedulerEventSource
                 JobKey = new KeyDto(trigger.JobKey.Group, trigger.JobKey.Name),
                 TriggerKey = new KeyDto(trigger.Key.Group, trigger.Key.Name)
             };
+
+        private SchedulerEvent Of(SchedulerEventKind kind, TriggerKey triggerKey)
+            => new(kind, DateTimeOffset.UtcNow, schedulerInstanceId) { TriggerKey = new KeyDto(triggerKey.Group, triggerKey.Name) };
 
         private ValueTask Raise(SchedulerEvent schedulerEvent)
         {
