@@ -36,9 +36,7 @@ public static class TriggerQueries
             }
         }
 
-        var skip = Math.Max(0, query.Skip);
-        var page = matches.Skip(skip).Take(Math.Max(0, query.Take)).ToList();
-        return ValueTask.FromResult(new PagedResult<TriggerHeader>(page, query.Take > 0 && skip + page.Count < matches.Count, matches.Count));
+        return ValueTask.FromResult(PagedResult<TriggerHeader>.Of(matches, query.Skip, query.Take));
     }
 
     /// <summary>

@@ -3,7 +3,7 @@ using System.Collections.Concurrent;
 namespace Quartz.Impl;
 
 /// <summary>
-/// Pausing with the reason, requester and time kept for each paused trigger.
+/// Pausing with the reason, requester and time kept for each paused trigger; resuming forgets them.
 /// </summary>
 public partial class StdScheduler
 {
@@ -16,26 +16,26 @@ public partial class StdScheduler
     public void PauseJob(JobKey jobKey, PauseInfo pause)
     {
         PauseJob(jobKey);
-        foreach (var trigger in TriggersOf(jobKey))
-        {
-            if (GetTriggerState(trigger.Key) == TriggerState.Paused)
-            {
-                triggerPauses[trigger.Key] = pause;
-            }
-        }
+        KeepPause(TriggersOf(jobKey), pause);
     }
 
     /// <summary>
-    /// Resumes the job's triggers, as <see cref="ResumeJob(JobKey)"/> does, and forgets the pauses kept
-    /// for them, so a later pause without details shows none.
+    /// Pauses the trigger, as <see cref="PauseTrigger(TriggerKey)"/> does, and keeps
+    /// <paramref name="pause"/> while it stays paused.
     /// </summary>
-    public void ResumeJobForgettingPause(JobKey jobKey)
+    public void PauseTrigger(TriggerKey triggerKey, PauseInfo pause)
     {
-        ResumeJob(jobKey);
-        foreach (var trigger in TriggersOf(jobKey))
-        {
-            triggerPauses.TryRemove(trigger.Key, out _);
-        }
+        PauseTrigger(triggerKey);
+        KeepPause(TriggerOrNone(triggerKey), pause);
+    }
+
+    /// <summary>
+    /// Pauses every trigger, as <see cref="PauseAll()"/> does, and keeps <paramref name="pause"/> for each.
+    /// </summary>
+    public void PauseAll(PauseInfo pause)
+    {
+        PauseAll();
+        KeepPause(AllTriggers(), pause);
     }
 
     /// <summary>
@@ -53,5 +53,16 @@ public partial class StdScheduler
         }
         triggerPauses.TryRemove(KeyValuePair.Create(triggerKey, pause));
         return null;
+    }
+
+    private void KeepPause(List<ITrigger> selected, PauseInfo pause)
+    {
+        foreach (var trigger in selected)
+        {
+            if (GetTriggerState(trigger.Key) == TriggerState.Paused)
+            {
+                triggerPauses[trigger.Key] = pause;
+            }
+        }
     }
 }

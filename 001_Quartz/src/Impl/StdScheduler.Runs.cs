@@ -60,21 +60,6 @@ public partial class StdScheduler
     }
 
     /// <summary>
-    /// Pauses every trigger, as <see cref="PauseAll()"/> does, and keeps <paramref name="pause"/> for each.
-    /// </summary>
-    public void PauseAll(PauseInfo pause)
-    {
-        PauseAll();
-        foreach (var trigger in AllTriggers())
-        {
-            if (GetTriggerState(trigger.Key) == TriggerState.Paused)
-            {
-                triggerPauses[trigger.Key] = pause;
-            }
-        }
-    }
-
-    /// <summary>
     /// Has the scheduler record its runs and misfires into the <see cref="IExecutionHistoryStore"/> of
     /// <paramref name="services"/>, bounded by its <see cref="ExecutionHistoryOptions"/>; a scheduler that
     /// records already goes on as it is.
@@ -103,19 +88,19 @@ public partial class StdScheduler
         }
     }
 
-    private void NotifyTriggerMisfired(ITrigger trigger)
+    private void NotifyTriggerListeners(TriggerKey triggerKey, Func<ITriggerListener, ValueTask> call)
     {
-        foreach (var listener in listenerManager.TriggerListenersFor(trigger.Key))
+        foreach (var listener in listenerManager.TriggerListenersFor(triggerKey))
         {
-            Notify(() => listener.TriggerMisfired(trigger, this));
+            Notify(() => call(listener));
         }
     }
 
-    private void NotifyTriggerFired(JobExecutionContextImpl context)
+    private void NotifyJobListeners(JobKey jobKey, Func<IJobListener, ValueTask> call)
     {
-        foreach (var listener in listenerManager.TriggerListenersFor(context.Trigger.Key))
+        foreach (var listener in listenerManager.JobListenersFor(jobKey))
         {
-            Notify(() => listener.TriggerFired(context.Trigger, context));
+            Notify(() => call(listener));
         }
     }
 
@@ -132,36 +117,9 @@ public partial class StdScheduler
         }
         if (vetoed)
         {
-            foreach (var listener in listenerManager.JobListenersFor(context.JobDetail.Key))
-            {
-                Notify(() => listener.JobExecutionVetoed(context));
-            }
+            NotifyJobListeners(context.JobDetail.Key, listener => listener.JobExecutionVetoed(context));
         }
         return vetoed;
-    }
-
-    private void NotifyJobToBeExecuted(JobExecutionContextImpl context)
-    {
-        foreach (var listener in listenerManager.JobListenersFor(context.JobDetail.Key))
-        {
-            Notify(() => listener.JobToBeExecuted(context));
-        }
-    }
-
-    private void NotifyJobWasExecuted(JobExecutionContextImpl context, JobExecutionException? jobException)
-    {
-        foreach (var listener in listenerManager.JobListenersFor(context.JobDetail.Key))
-        {
-            Notify(() => listener.JobWasExecuted(context, jobException));
-        }
-    }
-
-    private void NotifyTriggerComplete(JobExecutionContextImpl context, SchedulerInstruction instruction)
-    {
-        foreach (var listener in listenerManager.TriggerListenersFor(context.Trigger.Key))
-        {
-            Notify(() => listener.TriggerComplete(context.Trigger, context, instruction));
-        }
     }
 
     /// <summary>

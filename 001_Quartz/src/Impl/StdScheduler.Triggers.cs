@@ -3,34 +3,10 @@ using Quartz.Impl.Triggers;
 namespace Quartz.Impl;
 
 /// <summary>
-/// Changing a stored trigger: pausing it with the reason kept, taking it out of the error state,
-/// and changing its details.
+/// Changing a stored trigger: taking it out of the error state, and changing its details.
 /// </summary>
 public partial class StdScheduler
 {
-    /// <summary>
-    /// Pauses the trigger, as <see cref="PauseTrigger(TriggerKey)"/> does, and keeps
-    /// <paramref name="pause"/> while it stays paused.
-    /// </summary>
-    public void PauseTrigger(TriggerKey triggerKey, PauseInfo pause)
-    {
-        PauseTrigger(triggerKey);
-        if (GetTriggerState(triggerKey) == TriggerState.Paused)
-        {
-            triggerPauses[triggerKey] = pause;
-        }
-    }
-
-    /// <summary>
-    /// Resumes the trigger, as <see cref="ResumeTrigger(TriggerKey)"/> does, and forgets the pause kept
-    /// for it, so a later pause without details shows none.
-    /// </summary>
-    public void ResumeTriggerForgettingPause(TriggerKey triggerKey)
-    {
-        ResumeTrigger(triggerKey);
-        triggerPauses.TryRemove(triggerKey, out _);
-    }
-
     /// <summary>
     /// Lets a trigger in the error state fire again; false when it is not in that state.
     /// </summary>

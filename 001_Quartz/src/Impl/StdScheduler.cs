@@ -348,11 +348,12 @@ public partial class StdScheduler : IScheduler
 
             var jobDetail = jobs[next.JobKey];
             var scheduledFireTime = next.NextFireTimeUtc;
-            if (scheduledFireTime < DateTimeOffset.UtcNow - MisfireThreshold)
+            var now = DateTimeOffset.UtcNow;
+            if (scheduledFireTime < now - MisfireThreshold)
             {
-                NotifyTriggerMisfired(next);
+                NotifyTriggerListeners(next.Key, listener => listener.TriggerMisfired(next, this));
             }
-            next.Triggered(CalendarOf(next), DateTimeOffset.UtcNow);
+            next.Triggered(CalendarOf(next), now);
             var interruption = CancellationTokenSource.CreateLinkedTokenSource(shutdownSource.Token);
             var firing = new JobExecutionContextImpl(this, jobDetail, next, scheduledFireTime, interruption.Token)
             {
@@ -394,16 +395,17 @@ public partial class StdScheduler : IScheduler
                 {
                     SetStatesLocked(TriggerOrNone(context.Trigger.Key), null, TriggerState.Error);
                 }
-                NotifyTriggerComplete(context, SchedulerInstruction.SetTriggerError);
+                NotifyTriggerListeners(context.Trigger.Key,
+                    listener => listener.TriggerComplete(context.Trigger, context, SchedulerInstruction.SetTriggerError));
                 return;
             }
 
-            NotifyTriggerFired(context);
+            NotifyTriggerListeners(context.Trigger.Key, listener => listener.TriggerFired(context.Trigger, context));
             if (VetoedByListeners(context))
             {
                 return;
             }
-            NotifyJobToBeExecuted(context);
+            NotifyJobListeners(context.JobDetail.Key, listener => listener.JobToBeExecuted(context));
             JobExecutionException? jobException = null;
             try
             {
@@ -416,8 +418,9 @@ public partial class StdScheduler : IScheduler
             }
             context.JobRunTime = DateTimeOffset.UtcNow - context.FireTimeUtc;
             Interlocked.Increment(ref jobsExecuted);
-            NotifyJobWasExecuted(context, jobException);
-            NotifyTriggerComplete(context, SchedulerInstruction.NoInstruction);
+            NotifyJobListeners(context.JobDetail.Key, listener => listener.JobWasExecuted(context, jobException));
+            NotifyTriggerListeners(context.Trigger.Key,
+                listener => listener.TriggerComplete(context.Trigger, context, SchedulerInstruction.NoInstruction));
         }
         finally
         {
@@ -517,6 +520,7 @@ public partial class StdScheduler : IScheduler
                 else if (state == TriggerState.Normal && triggerStates[trigger.Key] == TriggerState.Paused)
                 {
                     triggerStates[trigger.Key] = resumed;
+                    triggerPauses.TryRemove(trigger.Key, out _);
                     NotifySchedulerListeners(listener => listener.TriggerResumed(trigger.Key));
                 }
             }

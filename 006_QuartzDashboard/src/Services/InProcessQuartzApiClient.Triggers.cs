@@ -262,14 +262,7 @@ public partial class InProcessQuartzApiClient
         {
             return false;
         }
-        if (scheduler is StdScheduler std)
-        {
-            std.ResumeTriggerForgettingPause(key);
-        }
-        else
-        {
-            scheduler.ResumeTrigger(key);
-        }
+        scheduler.ResumeTrigger(key);
         return true;
     }
 }

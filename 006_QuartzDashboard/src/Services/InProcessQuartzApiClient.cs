@@ -128,14 +128,7 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
             return ValueTask.FromResult(false);
         }
 
-        if (scheduler is StdScheduler std)
-        {
-            std.ResumeJobForgettingPause(key);
-        }
-        else
-        {
-            scheduler.ResumeJob(key);
-        }
+        scheduler.ResumeJob(key);
         return ValueTask.FromResult(true);
     }
 
@@ -226,12 +219,5 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
         return states.Count > 0 && states.All(state => state == TriggerState.Paused);
     }
 
-    /// <summary>
-    /// Take 0 gives the total only.
-    /// </summary>
-    private static PagedResult<T> Page<T>(List<T> items, int skip, int take)
-    {
-        var page = items.Skip(Math.Max(0, skip)).Take(Math.Max(0, take)).ToList();
-        return new PagedResult<T>(page, skip + page.Count < items.Count && take > 0, items.Count);
-    }
+    private static PagedResult<T> Page<T>(List<T> items, int skip, int take) => PagedResult<T>.Of(items, skip, take);
 }
