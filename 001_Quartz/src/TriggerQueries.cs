@@ -7,7 +7,8 @@ public static class TriggerQueries
 {
     /// <summary>
     /// The triggers that match the query, ordered by group and name. A trigger removed while the page
-    /// is read is left out.
+    /// is read is left out. The state <see cref="TriggerState.Waiting"/> matches a trigger in the
+    /// <see cref="TriggerState.Normal"/> state, and <see cref="TriggerState.Executing"/> one with a firing in flight.
     /// </summary>
     public static ValueTask<PagedResult<TriggerHeader>> QueryTriggers(
         this IScheduler scheduler,
@@ -16,6 +17,9 @@ public static class TriggerQueries
     {
         cancellationToken.ThrowIfCancellationRequested();
         var matches = new List<TriggerHeader>();
+        var executing = query.State == TriggerState.Executing
+            ? scheduler.QueryFireInstances().Select(firing => firing.TriggerKey).ToHashSet()
+            : null;
         var keys = scheduler.GetTriggerKeys()
             .Where(key => Contains(key.Group, query.GroupContains) && Contains(key.Name, query.NameContains))
             .OrderBy(key => key.Group, StringComparer.Ordinal)
@@ -29,7 +33,9 @@ public static class TriggerQueries
             var state = scheduler.GetTriggerState(key);
             if ((query.Job is null || trigger.JobKey.Equals(query.Job))
                 && (query.CalendarName is null || trigger.CalendarName == query.CalendarName)
-                && (query.State is null || state == query.State)
+                && (query.State is null || state == query.State
+                    || (query.State == TriggerState.Waiting && state == TriggerState.Normal)
+                    || executing?.Contains(key) == true)
                 && (query.NextFireTimeBefore is null || trigger.NextFireTimeUtc < query.NextFireTimeBefore))
             {
                 matches.Add(new TriggerHeader(key, trigger.JobKey, state));

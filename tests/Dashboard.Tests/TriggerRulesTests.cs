@@ -136,6 +136,16 @@ public class TriggerRulesTests : TriggerTest
         Assert.Equal("g0,g1", await Names(new() { NextFireTimeBefore = DateTimeOffset.UtcNow.AddHours(2.5) }));
         var page = await Api.QueryTriggers(Scheduler.SchedulerName, new() { Skip = 2, Take = 2 });
         Assert.Equal(("g2,g3", true, 5), (string.Join(',', page.Items.Select(h => h.Group)), page.HasMore, page.TotalCount));
+        Assert.Equal("g0,g1,g2,g4", await Names(new() { State = TriggerState.Waiting }));
+
+        Scheduler.ScheduleJob(JobBuilder.Create<SlowJob>().WithIdentity("slow", "g5").Build(), TriggerBuilder.Create()
+            .WithIdentity("t", "g5").StartNow().WithSimpleSchedule(s => s.WithIntervalInSeconds(3600).RepeatForever()).Build());
+        Scheduler.Start();
+        Assert.True(SpinWait.SpinUntil(() => Scheduler.QueryFireInstances().Count == 1, 5000));
+        Assert.Equal("g5", await Names(new() { State = TriggerState.Executing }));
+        Scheduler.InterruptFireInstance(Scheduler.QueryFireInstances()[0].FireInstanceId);
+        Assert.True(SpinWait.SpinUntil(() => Scheduler.QueryFireInstances().Count == 0, 5000));
+        Assert.Equal("", await Names(new() { State = TriggerState.Executing }));
     }
 
     [Fact]
