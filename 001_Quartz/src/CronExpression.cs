@@ -27,7 +27,6 @@ public class CronExpression
     /// <exception cref="FormatException">The expression is malformed.</exception>
     public CronExpression(string cronExpression)
     {
-        ArgumentNullException.ThrowIfNull(cronExpression);
         CronExpressionString = cronExpression;
 
         var fields = cronExpression.ToUpperInvariant().Split((char[]?) null, StringSplitOptions.RemoveEmptyEntries);

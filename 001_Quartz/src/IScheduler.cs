@@ -84,11 +84,6 @@ public interface IScheduler
 
     void ResumeAll();
 
-    /// <summary>
-    /// Removes every job, trigger and calendar.
-    /// </summary>
-    void Clear();
-
     bool CheckExists(JobKey jobKey);
 
     bool CheckExists(TriggerKey triggerKey);

@@ -20,8 +20,6 @@ public interface ITrigger
 
     DateTimeOffset StartTimeUtc { get; }
 
-    DateTimeOffset? EndTimeUtc { get; }
-
     /// <summary>
     /// Among triggers due at the same time, the higher fires first.
     /// </summary>
@@ -82,8 +80,6 @@ public interface ISimpleTrigger : ITrigger
     int RepeatCount { get; }
 
     TimeSpan RepeatInterval { get; }
-
-    int TimesTriggered { get; }
 }
 
 /// <summary>

@@ -5,10 +5,6 @@ namespace Quartz;
 /// </summary>
 public class JobExecutionException : SchedulerException
 {
-    public JobExecutionException(string message) : base(message)
-    {
-    }
-
     public JobExecutionException(Exception cause) : base(cause.Message, cause)
     {
     }

@@ -12,7 +12,6 @@ public abstract class Key<T> : IEquatable<Key<T>>
 
     protected Key(string name, string group)
     {
-        ArgumentException.ThrowIfNullOrEmpty(name);
         Name = name;
         Group = string.IsNullOrEmpty(group) ? DefaultGroup : group;
     }

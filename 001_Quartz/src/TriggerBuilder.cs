@@ -13,7 +13,6 @@ public class TriggerBuilder
     private string? calendarName;
     private int priority = 5;
     private DateTimeOffset startTime = DateTimeOffset.UtcNow;
-    private DateTimeOffset? endTime;
     private readonly JobDataMap jobDataMap = new();
     private SimpleScheduleBuilder simpleSchedule = new();
     private string? cronExpression;
@@ -61,12 +60,6 @@ public class TriggerBuilder
 
     public TriggerBuilder StartNow() => StartAt(DateTimeOffset.UtcNow);
 
-    public TriggerBuilder EndAt(DateTimeOffset? endTimeUtc)
-    {
-        endTime = endTimeUtc;
-        return this;
-    }
-
     public TriggerBuilder ForJob(JobKey job)
     {
         jobKey = job;
@@ -113,7 +106,6 @@ public class TriggerBuilder
         trigger.Description = description;
         trigger.CalendarName = calendarName;
         trigger.Priority = priority;
-        trigger.EndTimeUtc = endTime;
         trigger.JobDataMap = new JobDataMap(jobDataMap);
         return trigger;
     }

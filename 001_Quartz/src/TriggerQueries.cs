@@ -15,7 +15,6 @@ public static class TriggerQueries
         TriggerQuery query,
         CancellationToken cancellationToken = default)
     {
-        cancellationToken.ThrowIfCancellationRequested();
         var matches = new List<TriggerHeader>();
         var executing = query.State == TriggerState.Executing
             ? scheduler.QueryFireInstances().Select(firing => firing.TriggerKey).ToHashSet()
@@ -53,7 +52,6 @@ public static class TriggerQueries
         IReadOnlyCollection<TriggerKey> keys,
         CancellationToken cancellationToken = default)
     {
-        cancellationToken.ThrowIfCancellationRequested();
         return ValueTask.FromResult(keys.Select(scheduler.GetTrigger).OfType<ITrigger>().ToList());
     }
 

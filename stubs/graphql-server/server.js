@@ -6,7 +6,7 @@ const { useServer } = require('graphql-ws/use/ws');
 const { buildSchema, graphql } = require('graphql');
 
 const port = Number(process.env.GRAPHQL_PORT || 4350);
-const host = process.env.GRAPHQL_HOST || '127.0.0.1';
+const host = '127.0.0.1';
 
 // Object types QueryById asks for, by their plural field; each record is kept by Id.
 const OBJECT_TYPES = ['Job', 'Allocation', 'TaskDay', 'Resource', 'TimeEntry'];

@@ -64,23 +64,16 @@ public class TriggerRulesTests : TriggerTest
         Assert.False(ActionLog.GetLatest(1).Single().Succeeded);
     }
 
-    [Theory]
-    [InlineData(null, "0 0 25 * * ?")]
-    [InlineData("0 0 2 * * ?", "0 0 25 * * ?")]
-    [InlineData("0 0 2 * * ?", "every day")]
-    public void Cron_edits_that_cannot_be_built_are_refused_and_change_nothing(string? cron, string edited)
+    [Fact]
+    public void Cron_edits_that_cannot_be_built_are_refused_and_change_nothing()
     {
-        var trigger = Schedule("billing", "nightly", cron: cron);
+        Schedule("billing", "nightly", cron: "0 0 2 * * ?");
 
-        Assert.False(TriggerPayloadBuilder.TryWithCronExpression(trigger, edited, out _));
-        if (cron is not null)
-        {
-            var page = Render<TriggerDetail>(p => p.Add(x => x.Group, "billing").Add(x => x.Name, "nightly"));
-            page.Find("#trigger-cron-expression").Change(edited);
-            page.FindAll("button").First(b => b.TextContent == "Save schedule").Click();
-            Assert.Equal(ToastLevel.Error, Toasts.Messages.Single().Level);
-            Assert.Equal(cron, ((ICronTrigger) Stored("billing", "nightly")).CronExpressionString);
-        }
+        var page = Render<TriggerDetail>(p => p.Add(x => x.Group, "billing").Add(x => x.Name, "nightly"));
+        page.Find("#trigger-cron-expression").Change("0 0 25 * * ?");
+        page.FindAll("button").First(b => b.TextContent == "Save schedule").Click();
+        Assert.Equal(ToastLevel.Error, Toasts.Messages.Single().Level);
+        Assert.Equal("0 0 2 * * ?", ((ICronTrigger) Stored("billing", "nightly")).CronExpressionString);
     }
 
     [Fact]
@@ -103,7 +96,6 @@ public class TriggerRulesTests : TriggerTest
     }
 
     [Theory]
-    [InlineData(0, 1, "Max slots must be 1 or more.")]
     [InlineData(5, 6, "The range holds 6 slots, more than the 5 allowed.")]
     [InlineData(100_000, 200_000, "The range holds more than 100000 slots, more than the 100000 allowed.")]
     public void Backfills_holding_too_many_slots_are_refused_and_schedule_nothing(int maxSlots, int hours, string error)

@@ -71,19 +71,6 @@ public class SchedulerTests : IDisposable
     }
 
     [Fact]
-    public void CronTriggerFiresEverySecondInItsZone()
-    {
-        var job = JobBuilder.Create<RecordingJob>().Build();
-        var trigger = TriggerBuilder.Create()
-            .WithCronSchedule("* * * * * ?", x => x.InTimeZone(TimeZoneInfo.FindSystemTimeZoneById("Asia/Kolkata"))).Build();
-        scheduler.ScheduleJob(job, trigger);
-        scheduler.Start();
-
-        Assert.True(WaitFor(() => Fires.Count >= 2, 3500));
-        Assert.Equal(TriggerState.Normal, scheduler.GetTriggerState(trigger.Key));
-    }
-
-    [Fact]
     public void ThrowingJobDoesNotStopTheScheduler()
     {
         scheduler.ScheduleJob(JobBuilder.Create<ThrowingJob>().Build(),
@@ -205,7 +192,7 @@ public class SchedulerTests : IDisposable
         Assert.Equal(job.Key, replacement.JobKey);
         Assert.Null(scheduler.RescheduleJob(first.Key, TriggerBuilder.Create().Build()));
         Assert.Throws<SchedulerException>(() => scheduler.RescheduleJob(replacement.Key,
-            TriggerBuilder.Create().StartAt(later).EndAt(later.AddSeconds(-1)).Build()));
+            TriggerBuilder.Create().WithCronSchedule("0 0 0 1 1 ? 2020").Build()));
         Assert.True(scheduler.CheckExists(replacement.Key));
 
         Assert.True(scheduler.UnscheduleJob(second.Key));

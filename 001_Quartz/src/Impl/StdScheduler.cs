@@ -209,18 +209,6 @@ public partial class StdScheduler : IScheduler
 
     public void ResumeAll() => SetStates(AllTriggers(), TriggerState.Normal);
 
-    public void Clear()
-    {
-        lock (storeLock)
-        {
-            jobs.Clear();
-            triggers.Clear();
-            triggerStates.Clear();
-            calendars.Clear();
-        }
-        schedulerThread?.SignalSchedulingChange();
-    }
-
     public bool CheckExists(JobKey jobKey)
     {
         lock (storeLock)

@@ -40,7 +40,7 @@ public abstract class TaskSchedulingThreadPool
     /// </summary>
     public int BlockForAvailableThreads()
     {
-        var semaphore = concurrencySemaphore ?? throw new InvalidOperationException("The pool is not initialized.");
+        var semaphore = concurrencySemaphore!;
         while (!isShutdown)
         {
             if (semaphore.Wait(TimeSpan.FromMilliseconds(100)))
@@ -58,8 +58,8 @@ public abstract class TaskSchedulingThreadPool
     /// </summary>
     public bool RunInThread(Func<Task> runnable)
     {
-        var semaphore = concurrencySemaphore;
-        if (isShutdown || semaphore is null)
+        var semaphore = concurrencySemaphore!;
+        if (isShutdown)
         {
             return false;
         }

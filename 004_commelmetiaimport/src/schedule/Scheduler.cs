@@ -47,11 +47,10 @@ internal sealed class Scheduler
    }
 
    /// <summary>
-   /// Removes every job and trigger and shuts the scheduler down, so the process can end.
+   /// Shuts the scheduler down, so the process can end.
    /// </summary>
    internal Task Clear()
    {
-      Core.Clear();
       Core.Shutdown();
       return Task.CompletedTask;
    }

@@ -35,15 +35,7 @@ public partial class InProcessQuartzApiClient
 
     public ValueTask PauseAllWith(string schedulerName, PauseDetails details)
     {
-        var scheduler = Find(schedulerName);
-        if (scheduler is StdScheduler std)
-        {
-            std.PauseAll(new PauseInfo(details.Reason, details.RequestedBy, DateTimeOffset.UtcNow));
-        }
-        else
-        {
-            scheduler.PauseAll();
-        }
+        Find(schedulerName).PauseAll(new PauseInfo(details.Reason, details.RequestedBy, DateTimeOffset.UtcNow));
         return ValueTask.CompletedTask;
     }
 
@@ -71,7 +63,7 @@ public partial class InProcessQuartzApiClient
                 ProgressMessage = firing.ProgressMessage
             })
             .ToList();
-        return ValueTask.FromResult(Page(firings, 0, query.Take));
+        return ValueTask.FromResult(PagedResult<FireInstanceDto>.Of(firings, 0, query.Take));
     }
 
     public ValueTask<bool> InterruptFireInstance(string schedulerName, string fireInstanceId)
@@ -86,7 +78,7 @@ public partial class InProcessQuartzApiClient
                             && (query.FailedFinally is not true || !entry.Succeeded))
             .Select(ToDashboardEntry)
             .ToList();
-        var page = Page(entries, query.Skip, query.Take);
+        var page = PagedResult<DashboardHistoryEntry>.Of(entries, query.Skip, query.Take);
         return ValueTask.FromResult(query.IncludeTotalCount ? page : page with { TotalCount = null });
     }
 
@@ -110,7 +102,7 @@ public partial class InProcessQuartzApiClient
                 misfire.MisfiredAtUtc,
                 misfire.Reason))
             .ToList();
-        return ValueTask.FromResult(Page(misfires, 0, query.Take));
+        return ValueTask.FromResult(PagedResult<DashboardMisfireEntry>.Of(misfires, 0, query.Take));
     }
 
     public ValueTask<int> CountMisfires(string schedulerName, DateTimeOffset sinceUtc)
@@ -128,17 +120,14 @@ public partial class InProcessQuartzApiClient
     /// <summary>
     /// Has the scheduler record its runs, once the dashboard has found it.
     /// </summary>
-    private IScheduler Recording(IScheduler scheduler)
+    private StdScheduler Recording(StdScheduler scheduler)
     {
-        if (scheduler is StdScheduler std)
-        {
-            std.RecordExecutionHistory(_services);
-        }
+        scheduler.RecordExecutionHistory(_services);
         return scheduler;
     }
 
     private InMemoryExecutionHistoryStore HistoryOf(string schedulerName)
-        => (Find(schedulerName) as StdScheduler)?.ExecutionHistory as InMemoryExecutionHistoryStore
+        => Find(schedulerName).ExecutionHistory as InMemoryExecutionHistoryStore
            ?? throw new NotSupportedException($"Scheduler '{schedulerName}' keeps no execution history.");
 
     private static bool KeyContains(string group, string name, string? part)

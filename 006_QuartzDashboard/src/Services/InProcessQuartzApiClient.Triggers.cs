@@ -51,7 +51,7 @@ public partial class InProcessQuartzApiClient
             .Select(group => new GroupDto(group.Key, IsPaused(scheduler, group.Select(scheduler.GetTrigger).OfType<ITrigger>().ToList())))
             .Where(group => query.Paused is null || group.Paused == query.Paused)
             .ToList();
-        return ValueTask.FromResult(Page(groups, query.Skip, query.Take));
+        return ValueTask.FromResult(PagedResult<GroupDto>.Of(groups, query.Skip, query.Take));
     }
 
     public ValueTask<ITrigger?> GetTrigger(string schedulerName, TriggerKeyDto trigger)
@@ -61,20 +61,13 @@ public partial class InProcessQuartzApiClient
         => ValueTask.FromResult(Find(schedulerName).GetTriggerState(KeyOf(trigger)));
 
     public ValueTask<PauseInfo?> GetTriggerPause(string schedulerName, TriggerKeyDto trigger)
-        => ValueTask.FromResult((Find(schedulerName) as StdScheduler)?.GetTriggerPause(KeyOf(trigger)));
+        => ValueTask.FromResult(Find(schedulerName).GetTriggerPause(KeyOf(trigger)));
 
     public ValueTask<bool> PauseTriggerWith(string schedulerName, TriggerKeyDto trigger, PauseDetails details)
     {
         var scheduler = Find(schedulerName);
         var key = KeyOf(trigger);
-        if (scheduler is StdScheduler std)
-        {
-            std.PauseTrigger(key, new PauseInfo(details.Reason, details.RequestedBy, DateTimeOffset.UtcNow));
-        }
-        else
-        {
-            scheduler.PauseTrigger(key);
-        }
+        scheduler.PauseTrigger(key, new PauseInfo(details.Reason, details.RequestedBy, DateTimeOffset.UtcNow));
         return ValueTask.FromResult(scheduler.GetTriggerState(key) == TriggerState.Paused);
     }
 
@@ -104,9 +97,7 @@ public partial class InProcessQuartzApiClient
 
     public ValueTask<bool> ResetTriggerFromErrorState(string schedulerName, TriggerKeyDto trigger)
     {
-        var std = Find(schedulerName) as StdScheduler
-                  ?? throw new NotSupportedException("This scheduler cannot reset a trigger from the error state.");
-        return ValueTask.FromResult(std.ResetTriggerFromErrorState(KeyOf(trigger)));
+        return ValueTask.FromResult(Find(schedulerName).ResetTriggerFromErrorState(KeyOf(trigger)));
     }
 
     public ValueTask RescheduleJob(string schedulerName, TriggerKeyDto trigger, RescheduleRequest request)
@@ -123,8 +114,7 @@ public partial class InProcessQuartzApiClient
     /// </summary>
     public ValueTask<bool> UpdateTriggerDetails(string schedulerName, TriggerKeyDto trigger, TriggerDetailsUpdate update)
     {
-        var std = Find(schedulerName) as StdScheduler
-                  ?? throw new NotSupportedException("This scheduler cannot change a trigger's details.");
+        var std = Find(schedulerName);
         RetryPolicy? retryPolicy = null;
         if (update.RetryPolicy is { Length: > 0 } text && !RetryPolicy.TryParse(text, out retryPolicy, out var error))
         {
@@ -183,11 +173,6 @@ public partial class InProcessQuartzApiClient
         var scheduler = Find(schedulerName);
         var key = KeyOf(trigger);
         var stored = scheduler.GetTrigger(key) ?? throw new SchedulerException($"No trigger stored as {key}.");
-        if (options.MaxSlots <= 0)
-        {
-            throw new ArgumentException("Max slots must be 1 or more.");
-        }
-
         var calendar = stored.CalendarName is { } calendarName ? scheduler.GetCalendar(calendarName) : null;
         var walk = Backfilling.Walk(stored, calendar, from, toExclusive, options.MaxSlots, BackfillWalkCap);
         if (walk.Capped || walk.Count > options.MaxSlots)
@@ -225,7 +210,7 @@ public partial class InProcessQuartzApiClient
         return ValueTask.FromResult(new BackfillResult(walk.Count, scheduled, alreadyScheduled));
     }
 
-    private static TriggerHeaderDto HeaderOf(IScheduler scheduler, ITrigger trigger, TriggerState state)
+    private static TriggerHeaderDto HeaderOf(StdScheduler scheduler, ITrigger trigger, TriggerState state)
         => new(
             trigger.Key.Group,
             trigger.Key.Name,
@@ -236,7 +221,7 @@ public partial class InProcessQuartzApiClient
         {
             ContinuesAfter = trigger.Continuation.Parent is { } parent ? new TriggerKeyDto(parent.Group, parent.Name) : null,
             ContinuationCondition = trigger.Continuation.Parent is null ? null : trigger.Continuation.When,
-            Pause = (scheduler as StdScheduler)?.GetTriggerPause(trigger.Key)
+            Pause = scheduler.GetTriggerPause(trigger.Key)
         };
 
     private static TriggerKey KeyOf(TriggerKeyDto trigger) => new(trigger.Name, trigger.Group);

@@ -30,16 +30,15 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
     public ValueTask<SchedulerDetailDto> GetScheduler(string schedulerName)
     {
         var scheduler = Find(schedulerName);
-        var std = scheduler as StdScheduler;
         var detail = new SchedulerDetailDto(
             StatusOf(scheduler),
             Persistent: false,
             Clustered: false,
             JobStoreTypeName: scheduler.GetType().AssemblyQualifiedName ?? scheduler.GetType().Name,
-            ThreadPoolTypeName: std?.ThreadPoolType.AssemblyQualifiedName,
-            ThreadPoolSize: std?.ThreadPoolSize ?? 0,
-            std?.RunningSince,
-            std?.JobsExecuted,
+            ThreadPoolTypeName: scheduler.ThreadPoolType.AssemblyQualifiedName,
+            ThreadPoolSize: scheduler.ThreadPoolSize,
+            scheduler.RunningSince,
+            scheduler.JobsExecuted,
             Version,
             scheduler.SchedulerInstanceId);
         return ValueTask.FromResult(detail);
@@ -64,7 +63,7 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
             .ThenBy(key => key.Name, StringComparer.Ordinal)
             .Select(key => new JobKeyDto(key.Group, key.Name))
             .ToList();
-        return ValueTask.FromResult(Page(keys, query.Skip, query.Take));
+        return ValueTask.FromResult(PagedResult<JobKeyDto>.Of(keys, query.Skip, query.Take));
     }
 
     /// <summary>
@@ -79,7 +78,7 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
             .Select(group => new GroupDto(group.Key, IsPaused(scheduler, TriggersOf(scheduler, group))))
             .Where(group => query.Paused is null || group.Paused == query.Paused)
             .ToList();
-        return ValueTask.FromResult(Page(groups, query.Skip, query.Take));
+        return ValueTask.FromResult(PagedResult<GroupDto>.Of(groups, query.Skip, query.Take));
     }
 
     /// <summary>
@@ -90,9 +89,9 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
         var scheduler = Find(schedulerName);
         var triggers = TriggersOf(scheduler, scheduler.GetJobKeys().Where(key => key.Group == group));
         PauseInfo? pause = null;
-        if (IsPaused(scheduler, triggers) && scheduler is StdScheduler std)
+        if (IsPaused(scheduler, triggers))
         {
-            pause = triggers.Select(trigger => std.GetTriggerPause(trigger.Key))
+            pause = triggers.Select(trigger => scheduler.GetTriggerPause(trigger.Key))
                 .OfType<PauseInfo>()
                 .MaxBy(info => info.PausedAtUtc);
         }
@@ -108,14 +107,7 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
             return ValueTask.FromResult(false);
         }
 
-        if (scheduler is StdScheduler std)
-        {
-            std.PauseJob(key, new PauseInfo(details.Reason, details.RequestedBy, DateTimeOffset.UtcNow));
-        }
-        else
-        {
-            scheduler.PauseJob(key);
-        }
+        scheduler.PauseJob(key, new PauseInfo(details.Reason, details.RequestedBy, DateTimeOffset.UtcNow));
         return ValueTask.FromResult(true);
     }
 
@@ -185,9 +177,9 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
     public ValueTask<bool> DeleteCalendar(string schedulerName, string name)
         => ValueTask.FromResult(Find(schedulerName).DeleteCalendar(name));
 
-    private IScheduler Find(string schedulerName)
-        => Recording(SchedulerRepository.Instance.Lookup(schedulerName)
-           ?? throw new SchedulerException($"No scheduler named '{schedulerName}' runs in this process."));
+    private StdScheduler Find(string schedulerName)
+        => Recording((StdScheduler) (SchedulerRepository.Instance.Lookup(schedulerName)
+           ?? throw new SchedulerException($"No scheduler named '{schedulerName}' runs in this process.")));
 
     private static SchedulerStatus StatusOf(IScheduler scheduler)
     {
@@ -218,6 +210,4 @@ public partial class InProcessQuartzApiClient : IQuartzApiClient
             .ToList();
         return states.Count > 0 && states.All(state => state == TriggerState.Paused);
     }
-
-    private static PagedResult<T> Page<T>(List<T> items, int skip, int take) => PagedResult<T>.Of(items, skip, take);
 }

@@ -12,11 +12,6 @@ namespace Quartz.Dashboard.Services;
 /// </summary>
 public class InProcessSchedulerEventSource : ISchedulerEventSource
 {
-    /// <summary>
-    /// Events a slow reader has not taken yet; past this the oldest are dropped.
-    /// </summary>
-    private const int Buffered = 1000;
-
     public async IAsyncEnumerable<SchedulerEvent> Subscribe(string schedulerName, [EnumeratorCancellation] CancellationToken cancellationToken)
     {
         var scheduler = SchedulerRepository.Instance.Lookup(schedulerName)
@@ -45,8 +40,7 @@ public class InProcessSchedulerEventSource : ISchedulerEventSource
     /// </summary>
     private sealed class EventListener(string schedulerInstanceId) : IJobListener, ITriggerListener, ISchedulerListener
     {
-        public Channel<SchedulerEvent> Events { get; } = Channel.CreateBounded<SchedulerEvent>(
-            new BoundedChannelOptions(Buffered) { FullMode = BoundedChannelFullMode.DropOldest });
+        public Channel<SchedulerEvent> Events { get; } = Channel.CreateUnbounded<SchedulerEvent>();
 
         public string Name { get; } = "dashboard-live-" + Guid.NewGuid().ToString("N");
 

@@ -13,12 +13,10 @@ public enum ToastLevel
 public sealed record ToastMessage(long Id, ToastLevel Level, string Message);
 
 /// <summary>
-/// Messages confirming actions, per circuit. Success and info messages go away by themselves after
-/// a few seconds; errors stay until dismissed.
+/// Messages confirming actions, per circuit; each stays until dismissed.
 /// </summary>
 public class ToastService
 {
-    private static readonly TimeSpan Lifetime = TimeSpan.FromSeconds(6);
     private readonly List<ToastMessage> _messages = [];
     private long _nextId;
 
@@ -63,9 +61,5 @@ public class ToastService
         }
 
         Changed?.Invoke(this, EventArgs.Empty);
-        if (level != ToastLevel.Error)
-        {
-            _ = Task.Delay(Lifetime).ContinueWith(_ => Dismiss(toast.Id), TaskScheduler.Default);
-        }
     }
 }

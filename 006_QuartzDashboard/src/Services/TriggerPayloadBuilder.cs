@@ -35,7 +35,6 @@ public static class TriggerPayloadBuilder
         rebuilt.Description = cron.Description;
         rebuilt.CalendarName = cron.CalendarName;
         rebuilt.JobDataMap = new JobDataMap(cron.JobDataMap);
-        rebuilt.EndTimeUtc = cron.EndTimeUtc;
         rebuilt.Priority = cron.Priority;
         rebuilt.MisfireInstruction = cron.MisfireInstruction;
         rebuilt.ExecutionGroup = cron.ExecutionGroup;

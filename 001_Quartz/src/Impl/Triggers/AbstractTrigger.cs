@@ -29,8 +29,6 @@ public abstract partial class AbstractTrigger : ITrigger
 
     public DateTimeOffset StartTimeUtc { get; set; }
 
-    public DateTimeOffset? EndTimeUtc { get; set; }
-
     public int Priority { get; set; } = 5;
 
     public DateTimeOffset? NextFireTimeUtc { get; set; }
@@ -68,7 +66,7 @@ public abstract partial class AbstractTrigger : ITrigger
     /// Called when the trigger fires: the fire time becomes the previous one and the next is computed,
     /// not before <paramref name="now"/>, so times missed while the scheduler could not fire are skipped.
     /// </summary>
-    internal virtual void Triggered(ICalendar? calendar, DateTimeOffset now)
+    internal void Triggered(ICalendar? calendar, DateTimeOffset now)
     {
         PreviousFireTimeUtc = NextFireTimeUtc;
         var after = NextFireTimeUtc > now ? NextFireTimeUtc : now;

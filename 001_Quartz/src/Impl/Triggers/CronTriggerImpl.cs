@@ -25,7 +25,6 @@ public class CronTriggerImpl : AbstractTrigger, ICronTrigger
         {
             after = StartTimeUtc.AddTicks(-1);
         }
-        var time = cronExpression.GetNextValidTimeAfter(after);
-        return EndTimeUtc is { } end && time > end ? null : time;
+        return cronExpression.GetNextValidTimeAfter(after);
     }
 }

@@ -18,37 +18,23 @@ public class SimpleTriggerImpl : AbstractTrigger, ISimpleTrigger
 
     public TimeSpan RepeatInterval { get; }
 
-    public int TimesTriggered { get; private set; }
-
     public override DateTimeOffset? GetFireTimeAfter(DateTimeOffset? afterTime)
     {
         var after = afterTime ?? DateTimeOffset.UtcNow;
-        DateTimeOffset time;
         if (after < StartTimeUtc)
         {
-            time = StartTimeUtc;
+            return StartTimeUtc;
         }
-        else
+        if (RepeatCount == 0 || RepeatInterval <= TimeSpan.Zero)
         {
-            if (RepeatCount == 0 || RepeatInterval <= TimeSpan.Zero)
-            {
-                return null;
-            }
-            // Fire n is the start time plus n intervals; the first one after the given time is wanted.
-            var n = (after - StartTimeUtc).Ticks / RepeatInterval.Ticks + 1;
-            if (RepeatCount != RepeatIndefinitely && n > RepeatCount)
-            {
-                return null;
-            }
-            time = StartTimeUtc.AddTicks(n * RepeatInterval.Ticks);
+            return null;
         }
-
-        return EndTimeUtc is { } end && time > end ? null : time;
-    }
-
-    internal override void Triggered(ICalendar? calendar, DateTimeOffset now)
-    {
-        TimesTriggered++;
-        base.Triggered(calendar, now);
+        // Fire n is the start time plus n intervals; the first one after the given time is wanted.
+        var n = (after - StartTimeUtc).Ticks / RepeatInterval.Ticks + 1;
+        if (RepeatCount != RepeatIndefinitely && n > RepeatCount)
+        {
+            return null;
+        }
+        return StartTimeUtc.AddTicks(n * RepeatInterval.Ticks);
     }
 }
