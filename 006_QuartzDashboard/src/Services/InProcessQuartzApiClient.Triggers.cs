@@ -114,14 +114,14 @@ public partial class InProcessQuartzApiClient
     /// </summary>
     public ValueTask<bool> UpdateTriggerDetails(string schedulerName, TriggerKeyDto trigger, TriggerDetailsUpdate update)
     {
-        var std = Find(schedulerName);
+        var scheduler = Find(schedulerName);
         RetryPolicy? retryPolicy = null;
         if (update.RetryPolicy is { Length: > 0 } text && !RetryPolicy.TryParse(text, out retryPolicy, out var error))
         {
             throw new FormatException($"Retry policy: {error}");
         }
 
-        var updated = std.UpdateTrigger(KeyOf(trigger), stored =>
+        var updated = scheduler.UpdateTrigger(KeyOf(trigger), stored =>
         {
             if (update.Description is { } description)
             {
