@@ -1,4 +1,5 @@
 using Microsoft.Extensions.Logging;
+using Quartz.Impl;
 
 namespace Quartz;
 
@@ -36,6 +37,12 @@ public sealed record ExecutionHistoryEntry(
 
     /// <summary>The input was over the limit and is not kept.</summary>
     public bool InputTooLarge { get; init; }
+
+    /// <summary>The run failed and its trigger fires again as a retry.</summary>
+    public bool RetryScheduled { get; init; }
+
+    /// <summary>0 for one of the trigger's own fire times, else the number of the retry.</summary>
+    public int RetryAttempt { get; init; }
 }
 
 /// <summary>
@@ -107,7 +114,9 @@ internal static class ExecutionHistoryEntries
             context.ScheduledFireTimeUtc, context.JobRunTime, jobException?.Message)
         {
             Input = input,
-            InputTooLarge = inputTooLarge
+            InputTooLarge = inputTooLarge,
+            RetryScheduled = context is JobExecutionContextImpl { RetryScheduled: true },
+            RetryAttempt = (context as JobExecutionContextImpl)?.RetryAttempt ?? 0
         };
     }
 }

@@ -43,6 +43,12 @@ public sealed class RetryPolicy
         return new RetryPolicy(list.Length, list.FirstOrDefault(), 1, list);
     }
 
+    /// <summary>
+    /// The delay before retry <paramref name="attempt"/>, counted from 1.
+    /// </summary>
+    public TimeSpan DelayBefore(int attempt)
+        => Delays.IsEmpty ? InitialDelay * Math.Pow(BackoffFactor, attempt - 1) : Delays[attempt - 1];
+
     public string ToStoredString()
     {
         if (!Delays.IsEmpty)

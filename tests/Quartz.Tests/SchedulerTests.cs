@@ -1,7 +1,10 @@
 using System.Collections.Concurrent;
 using System.Collections.Specialized;
 
+using Microsoft.Extensions.DependencyInjection;
+
 using Quartz.Impl;
+using Quartz.Impl.Triggers;
 
 namespace Quartz.Tests;
 
@@ -199,5 +202,52 @@ public class SchedulerTests : IDisposable
         Assert.True(scheduler.CheckExists(job.Key));
         Assert.True(scheduler.UnscheduleJob(replacement.Key));
         Assert.False(scheduler.CheckExists(job.Key));
+    }
+
+    [Fact]
+    public void SkipTriggerIsSkippedWhileItsFiringRunsAndAllowTriggerOverlaps()
+    {
+        var history = History();
+        var skip = (AbstractTrigger) TriggerBuilder.Create().StartNow().WithSimpleSchedule(x => x.WithIntervalInSeconds(1).RepeatForever()).Build();
+        skip.OverlapPolicy = OverlapPolicy.Skip;
+        var allow = TriggerBuilder.Create().StartNow().WithSimpleSchedule(x => x.WithIntervalInSeconds(1).RepeatForever()).Build();
+        scheduler.ScheduleJob(JobBuilder.Create<SlowJob>().Build(), skip);
+        scheduler.ScheduleJob(JobBuilder.Create<SlowJob>().Build(), allow);
+        scheduler.Start();
+
+        Assert.True(WaitFor(() => scheduler.QueryFireInstances().Count(firing => firing.TriggerKey.Equals(allow.Key)) == 2));
+        Assert.True(WaitFor(() => history.Misfires(name).Any(misfire => misfire.TriggerName == skip.Key.Name)));
+        Assert.Equal(MisfireReason.Overlap, history.Misfires(name)[^1].Reason);
+        Assert.Single(scheduler.QueryFireInstances(), firing => firing.TriggerKey.Equals(skip.Key));
+    }
+
+    [Fact]
+    public void FailingFiringIsRetriedUntilItsAttemptsAreSpentThenTheTriggerKeepsItsSchedule()
+    {
+        var history = History();
+        var trigger = (AbstractTrigger) TriggerBuilder.Create().StartNow().WithSimpleSchedule(x => x.WithIntervalInSeconds(3600).RepeatForever()).Build();
+        trigger.RetryPolicy = RetryPolicy.Fixed(2, TimeSpan.FromMilliseconds(200));
+        scheduler.ScheduleJob(JobBuilder.Create<ThrowingJob>().Build(), trigger);
+        scheduler.Start();
+
+        Assert.True(WaitFor(() => history.Executions(name).Count == 3));
+        Thread.Sleep(500);
+        Assert.Equal(3, Fires.Count);
+        var runs = history.Executions(name).Reverse().ToList();
+        Assert.Equal([true, true, false], runs.Select(run => run.RetryScheduled));
+        Assert.Equal([0, 1, 2], runs.Select(run => run.RetryAttempt));
+        Assert.Equal(0, trigger.RetryAttempt);
+        Assert.Equal(trigger.StartTimeUtc, trigger.PreviousFireTimeUtc);
+        Assert.Equal(trigger.StartTimeUtc.AddHours(1), trigger.NextFireTimeUtc);
+    }
+
+    /// <summary>
+    /// Has the scheduler record its runs and misfires in memory.
+    /// </summary>
+    private InMemoryExecutionHistoryStore History()
+    {
+        ((StdScheduler) scheduler).RecordExecutionHistory(new ServiceCollection().AddOptions()
+            .AddSingleton<IExecutionHistoryStore, InMemoryExecutionHistoryStore>().BuildServiceProvider());
+        return (InMemoryExecutionHistoryStore) ((StdScheduler) scheduler).ExecutionHistory!;
     }
 }

@@ -51,6 +51,16 @@ public class JobExecutionContextImpl : IJobExecutionContext
     internal CancellationTokenSource? Interruption { get; init; }
 
     /// <summary>
+    /// Which retry of a failed firing this is; 0 for one of the trigger's own fire times.
+    /// </summary>
+    internal int RetryAttempt { get; init; }
+
+    /// <summary>
+    /// The firing failed and its trigger fires again as a retry.
+    /// </summary>
+    internal bool RetryScheduled { get; set; }
+
+    /// <summary>
     /// The misfire the execution history recorded for this firing, if it was vetoed.
     /// </summary>
     internal MisfireHistoryEntry? RecordedMisfire { get; set; }

@@ -337,22 +337,35 @@ public partial class StdScheduler : IScheduler
             var jobDetail = jobs[next.JobKey];
             var scheduledFireTime = next.NextFireTimeUtc;
             var now = DateTimeOffset.UtcNow;
-            if (scheduledFireTime < now - MisfireThreshold)
+            // A retry is not one of the trigger's own fire times, so only those are skipped for overlap.
+            var skipped = next.OverlapPolicy == OverlapPolicy.Skip && next.RetryAttempt == 0
+                && firings.Values.Any(firing => firing.Trigger.Key.Equals(next.Key));
+            if (skipped)
+            {
+                NotifyTriggerListeners(next.Key, listener => listener.TriggerSkipped(next, this));
+            }
+            else if (scheduledFireTime < now - MisfireThreshold)
             {
                 NotifyTriggerListeners(next.Key, listener => listener.TriggerMisfired(next, this));
             }
+            var retryAttempt = next.RetryAttempt;
             next.Triggered(CalendarOf(next), now);
-            var interruption = CancellationTokenSource.CreateLinkedTokenSource(shutdownSource.Token);
-            var firing = new JobExecutionContextImpl(this, jobDetail, next, scheduledFireTime, interruption.Token)
-            {
-                Interruption = interruption
-            };
-            firings[firing.FireInstanceId] = firing;
             if (!next.MayFireAgain)
             {
                 RemoveTrigger(next.Key);
                 RemoveOrphanedJob(next.JobKey);
             }
+            if (skipped)
+            {
+                return (null, now);
+            }
+            var interruption = CancellationTokenSource.CreateLinkedTokenSource(shutdownSource.Token);
+            var firing = new JobExecutionContextImpl(this, jobDetail, next, scheduledFireTime, interruption.Token)
+            {
+                Interruption = interruption,
+                RetryAttempt = retryAttempt
+            };
+            firings[firing.FireInstanceId] = firing;
             if (jobDetail.ConcurrentExecutionDisallowed)
             {
                 blockedJobs.Add(jobDetail.Key);
@@ -405,6 +418,7 @@ public partial class StdScheduler : IScheduler
                 jobException = e as JobExecutionException ?? new JobExecutionException(e);
             }
             context.JobRunTime = DateTimeOffset.UtcNow - context.FireTimeUtc;
+            context.RetryScheduled = ScheduleRetry(context, jobException is not null);
             Interlocked.Increment(ref jobsExecuted);
             NotifyJobListeners(context.JobDetail.Key, listener => listener.JobWasExecuted(context, jobException));
             NotifyTriggerListeners(context.Trigger.Key,
@@ -423,6 +437,33 @@ public partial class StdScheduler : IScheduler
                 }
             }
             schedulerThread?.SignalSchedulingChange();
+        }
+    }
+
+    /// <summary>
+    /// After a failed firing whose trigger's retry policy has attempts left, has the trigger fire as the next attempt
+    /// once the policy's delay has passed, and says so; otherwise the trigger goes on with its own fire times at
+    /// attempt 0. A trigger that had no fire time left is stored again for its retry; one unscheduled meanwhile is not.
+    /// </summary>
+    private bool ScheduleRetry(JobExecutionContextImpl context, bool failed)
+    {
+        var trigger = (AbstractTrigger) context.Trigger;
+        lock (storeLock)
+        {
+            if (!failed || trigger.RetryPolicy is not { } policy || context.RetryAttempt >= policy.MaxAttempts
+                || (!triggers.ContainsKey(trigger.Key) && trigger.MayFireAgain))
+            {
+                trigger.RetryAttempt = 0;
+                return false;
+            }
+            if (triggers.TryAdd(trigger.Key, trigger))
+            {
+                triggerStates[trigger.Key] = TriggerState.Normal;
+                jobs.TryAdd(trigger.JobKey, context.JobDetail);
+            }
+            trigger.RetryAttempt = context.RetryAttempt + 1;
+            trigger.NextFireTimeUtc = DateTimeOffset.UtcNow + policy.DelayBefore(trigger.RetryAttempt);
+            return true;
         }
     }
 

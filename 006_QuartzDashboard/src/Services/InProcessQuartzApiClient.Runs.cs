@@ -144,5 +144,9 @@ public partial class InProcessQuartzApiClient
             entry.FiredAtUtc,
             entry.RunTime,
             entry.Succeeded,
-            entry.ExceptionMessage);
+            entry.ExceptionMessage)
+        {
+            RetryScheduled = entry.RetryScheduled,
+            RetryAttempt = entry.RetryAttempt
+        };
 }

@@ -63,12 +63,15 @@ public abstract partial class AbstractTrigger : ITrigger
     }
 
     /// <summary>
-    /// Called when the trigger fires: the fire time becomes the previous one and the next is computed,
-    /// not before <paramref name="now"/>, so times missed while the scheduler could not fire are skipped.
+    /// Called when the trigger fires: the fire time becomes the previous one, unless a retry fires, and the next is
+    /// computed, not before <paramref name="now"/>, so times missed while the scheduler could not fire are skipped.
     /// </summary>
     internal void Triggered(ICalendar? calendar, DateTimeOffset now)
     {
-        PreviousFireTimeUtc = NextFireTimeUtc;
+        if (RetryAttempt == 0)
+        {
+            PreviousFireTimeUtc = NextFireTimeUtc;
+        }
         var after = NextFireTimeUtc > now ? NextFireTimeUtc : now;
         NextFireTimeUtc = SkipExcluded(GetFireTimeAfter(after), calendar);
     }
