@@ -348,7 +348,6 @@ public partial class StdScheduler : IScheduler
             {
                 NotifyTriggerListeners(next.Key, listener => listener.TriggerMisfired(next, this));
             }
-            var retryAttempt = next.RetryAttempt;
             next.Triggered(CalendarOf(next), now);
             if (!next.MayFireAgain)
             {
@@ -363,7 +362,7 @@ public partial class StdScheduler : IScheduler
             var firing = new JobExecutionContextImpl(this, jobDetail, next, scheduledFireTime, interruption.Token)
             {
                 Interruption = interruption,
-                RetryAttempt = retryAttempt
+                RetryAttempt = next.RetryAttempt
             };
             firings[firing.FireInstanceId] = firing;
             if (jobDetail.ConcurrentExecutionDisallowed)
