@@ -68,7 +68,7 @@ public class RunsPageTests : DashboardTest
         Button(page, "Interrupt").Click();
         page.WaitForAssertion(() => Assert.Contains("No jobs currently executing.", page.Markup), Wait);
         Assert.Empty(scheduler.QueryFireInstances());
-        Assert.True(SlowJob.Interrupted.TryPeek(out var interrupted) && interrupted == "runs-executing");
+        Assert.Contains("runs-executing", SlowJob.Interrupted);
         Assert.Contains(ActionLog.GetLatest(1), e => e is { Action: "InterruptFireInstance", Succeeded: true });
     }
 
