@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text;
+using com.melmetia.import.@extension;
 using Newtonsoft.Json.Linq;
 
 namespace Import.Tests;
@@ -78,16 +79,20 @@ public class ImportJobsTests
       await Servers.PutPackageFiles("cbd-import-" + domain, new() {
          ["import.json"] = new[] {
             Package("Broken" + domain, [new { ImportType = "Job", Sql = "select * from no_such_table" }], cron: EVERY_SECOND),
-            Package("Lambda" + domain, [new { ImportType = "Company", Overwrite = true }], cron: EVERY_SECOND, type: "External", connection: "http://127.0.0.1:4351/export"),
+            Package("Lambda" + domain, [new { ImportType = "Company", Overwrite = true }, new { ImportType = "Job" }], cron: EVERY_SECOND, type: "External", connection: "http://127.0.0.1:4351/export"),
          },
       });
       using var service = new ServiceProcess(domain);
+      // A CSV an earlier run left for a type the answer no longer holds.
+      "Id\n1\n".WriteToFile(Path.Combine(service.LocalDirectory, "Lambda" + domain, "job-add.csv"));
 
       JObject broken = await Servers.Eventually(() => Servers.Batch($"Broken{domain}-Job-Add"), () => "no batch saved\n" + service.Output);
       await Servers.WaitForObject(service.Bucket, $"import/Lambda{domain}/company-edit.csv", "Id,Name\n7,Globex\n", () => service.Output);
 
       Assert.Contains("no_such_table", (string?)broken["ErrorMessage"]);
       Assert.Equal("", (string?)(await Servers.Eventually(() => Servers.Batch($"Lambda{domain}-Company-Edit"), () => service.Output))["ErrorMessage"]);
+      await Servers.Eventually(() => Servers.Batch($"Lambda{domain}-Job-Add"), () => service.Output);
+      Assert.Null(await Servers.GetObject(service.Bucket, $"import/Lambda{domain}/job-add.csv"));
    }
 
    [Fact]

@@ -1,5 +1,7 @@
+using System.Data.Odbc;
 using com.melmetia.import.data;
 using com.melmetia.import.@extension;
+using com.melmetia.import.subscription;
 
 namespace Import.Tests;
 
@@ -19,6 +21,13 @@ public class ImportRulesTests
       var batch = new BatchType { ImportType = "JobCost", Overwrite = true, PackageName = "Night Shift" };
       Assert.Equal("Night_Shift-JobCost-Edit", batch.BatchName);
       Assert.Equal("import/Night Shift/jobcost-edit.csv", batch.RemotePath);
+   }
+
+   [Fact]
+   public void WriteBack_ReportsAFailedWrite()
+   {
+      var subscription = new Subscription { Properties = [], SubscriptionType = "Job", Sql = "update no_such_table set name = 'x'" };
+      Assert.Throws<OdbcException>(() => subscription.Update(Servers.Database, []));
    }
 
    [Fact]

@@ -95,6 +95,7 @@ namespace com.melmetia.import.core;
                 Log.Info("Shutting down the ControlBoard import service...");
             }catch{
             }
+            await base.StopAsync(cancellationToken);
         }
 
     }

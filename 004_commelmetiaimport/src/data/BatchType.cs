@@ -67,8 +67,9 @@ namespace com.melmetia.import.data {
 
         /// <summary>
         /// Database packages write the CSV from SQL and then rewrite it with each post query;
-        /// external packages write it from the JSON response. The upload runs only if a file exists
-        /// at LocalPath, which may also be a file left from an earlier run.
+        /// external packages write it from the JSON response, and one whose response has no data for
+        /// this type deletes the file an earlier run left. The upload runs only if a file exists at
+        /// LocalPath.
         /// </summary>
         internal async Task Execute(string connectionString, string domain, PackageType packageType, JObject externalData = null) {
             if (packageType.Equals(PackageType.Database)) {
@@ -84,6 +85,9 @@ namespace com.melmetia.import.data {
                     (csvData.ValidString() ? csvData : string.Empty).WriteToFile(LocalPath);
                 } else {
                     Log.Warn($"No data for {ImportType} in external response | Domain: {domain}");
+                    if (File.Exists(LocalPath)) {
+                        File.Delete(LocalPath);
+                    }
                 }
             }
             if (File.Exists(LocalPath)) {

@@ -58,6 +58,7 @@ namespace com.melmetia.import.data {
                     command.ExecuteNonQuery();
                 } catch (Exception ex) {
                     HandleException(ex, query);
+                    throw;
                 }
             }
         }
