@@ -7,7 +7,7 @@ namespace Quartz.HttpApiContract;
 // from their owners, but an array or closed generic used as a root must be listed in that exact
 // form. Hence JobDetailDto and JobDetailDto[] appear separately, and each PagedResultDto<T> is
 // listed per T. The context is internal, so only this assembly can pass it to the serializer.
-[JsonSourceGenerationOptions(GenerationMode = JsonSourceGenerationMode.Metadata)]
+// The metadata mode is set once, on the declaration in HttpApiContract.cs.
 [JsonSerializable(typeof(AddCalendarRequest))]
 [JsonSerializable(typeof(AddJobRequest))]
 [JsonSerializable(typeof(BackfillRequest))]

@@ -202,7 +202,7 @@ public sealed record JobRunStatusDto(JobKey Key, bool Running, int Concurrency, 
 
 public sealed record TriggerRunStatusDto(TriggerKey Key, string State, bool Paused, bool Blocked, bool HasFired, bool Repeats, DateTimeOffset? NextFireTimeUtc, DateTimeOffset? LastFireTimeUtc, int? TimesTriggered, DateTimeOffset? NextMisfireTimeUtc, int? MisfireCount);
 
-public sealed record FireInstanceDto(string FireInstanceId, JobKey? JobKey, TriggerKey? TriggerKey, uint ExecutionId, string Source, DateTimeOffset? FireTimeUtc, DateTimeOffset? ScheduledFireTimeUtc, DateTimeOffset EnqueuedTimeUtc, DateTimeOffset? StartTimeUtc, int ConcurrencySlot, int RecoverCount);
+public sealed record FireInstanceDto(string FireInstanceId, JobKey? JobKey, TriggerKey? TriggerKey, ulong ExecutionId, string Source, DateTimeOffset? FireTimeUtc, DateTimeOffset? ScheduledFireTimeUtc, DateTimeOffset EnqueuedTimeUtc, DateTimeOffset? StartTimeUtc, int ConcurrencySlot, int RecoverCount);
 
 public sealed record MisfireHistoryEntryDto(TriggerKey? TriggerKey, JobKey? JobKey, string? Calendar, string? RuleName, string? RuleKind, DateTimeOffset ScheduledFireTimeUtc, DateTimeOffset ObservedUtc, DateTimeOffset? RescheduledNextFireTimeUtc);
 

@@ -41,7 +41,10 @@ namespace Quartz.Impl.AdoJobStore
             IReadOnlyCollection<IOperableTrigger> triggers,
             CancellationToken cancellationToken = default)
         {
-            return await ExecuteInNonManagedTXLock<IReadOnlyCollection<TriggerFiredResult>>(LockTriggerAccess, async (conn) =>
+            // The outer call takes no lock: each attempt below takes the trigger lock itself, and an
+            // outer lock, held under another requestor or bound to the outer transaction, would
+            // keep that attempt waiting forever.
+            return await ExecuteInNonManagedTXLock<IReadOnlyCollection<TriggerFiredResult>>(null!, async (conn) =>
             {
                 var attempt = triggers as IReadOnlyList<IOperableTrigger> ?? triggers.ToList();
                 TriggerFiredResult[]? lastEffectiveResult = null;
@@ -55,7 +58,8 @@ namespace Quartz.Impl.AdoJobStore
                         // The inner call opens its own lock and transaction for each attempt, so a
                         // failing trigger rolls back only that attempt, not the outer call. The
                         // validator runs only if the commit throws, and treats the batch as
-                        // applied only when no result carries an error.
+                        // applied only when no result carries an error and the database holds
+                        // each fired trigger's new next fire time.
                         firedResult = await ExecuteInNonManagedTXLock(LockTriggerAccess, conn =>
                             FireBatch(conn, attempt, cancellationToken), async (conn, res) =>
                             {
@@ -68,6 +72,14 @@ namespace Quartz.Impl.AdoJobStore
                                     }
 
                                     return false;
+                                }
+                                foreach (var trigger in attempt)
+                                {
+                                    var status = await Delegate.SelectTriggerStatus(conn, trigger.Key, cancellationToken).ConfigureAwait(false);
+                                    if (status?.NextFireTimeUtc != trigger.GetNextFireTimeUtc())
+                                    {
+                                        return false;
+                                    }
                                 }
                                 return true;
                             },
