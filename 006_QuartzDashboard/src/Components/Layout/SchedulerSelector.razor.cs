@@ -214,11 +214,15 @@ public class SchedulerSelector : ComponentBase, IDisposable
 
     /// <summary>
     /// async void is needed to match the event signature; UpdateStatusAsync catches its own API
-    /// failures, but an authorization failure would surface here unobserved.
+    /// failures, but an authorization failure would surface here unobserved. The update and the
+    /// render run on the renderer's context, as the event can be raised off it.
     /// </summary>
     private async void OnStateChanged(object? sender, EventArgs e)
     {
-        await UpdateStatusAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await UpdateStatusAsync();
+            StateHasChanged();
+        });
     }
 }

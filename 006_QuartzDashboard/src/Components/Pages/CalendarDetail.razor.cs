@@ -153,12 +153,16 @@ public class CalendarDetail : ComponentBase, IDisposable
 
     /// <summary>
     /// async void is required by the event signature; LoadDataAsync catches its own exceptions, so
-    /// none escape here.
+    /// none escape here. The load and the render run on the renderer's context, as the event can be
+    /// raised off it.
     /// </summary>
     private async void OnSchedulerChanged(object? sender, EventArgs e)
     {
-        await LoadDataAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await LoadDataAsync();
+            StateHasChanged();
+        });
     }
 
     private async Task LoadDataAsync()

@@ -225,13 +225,16 @@ public class Calendars : ComponentBase, IDisposable
     /// <summary>
     /// Event handlers must return void, so this is async void: an exception thrown here is not
     /// observed by any caller. LoadDataAsync catches its own errors into _error. InvokeAsync moves
-    /// the re-render onto the renderer's sync context, because the event can be raised from outside
-    /// it.
+    /// the load and the re-render onto the renderer's sync context, because the event can be raised
+    /// from outside it.
     /// </summary>
     private async void OnSchedulerChanged(object? sender, EventArgs e)
     {
-        await LoadDataAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await LoadDataAsync();
+            StateHasChanged();
+        });
     }
 
     private async Task LoadDataAsync()

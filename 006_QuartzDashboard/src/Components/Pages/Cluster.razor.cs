@@ -224,10 +224,13 @@ public class Cluster : ComponentBase, IDisposable
     /// </summary>
     private async void OnSchedulerChanged(object? sender, EventArgs e)
     {
-        await LoadDataAsync();
-        // The event may be raised off the renderer's context, so the re-render is marshalled
-        // through InvokeAsync.
-        await InvokeAsync(StateHasChanged);
+        // The event may be raised off the renderer's context, so the load and the re-render are
+        // marshalled through InvokeAsync.
+        await InvokeAsync(async () =>
+        {
+            await LoadDataAsync();
+            StateHasChanged();
+        });
     }
 
     private async Task RunRefreshLoopAsync(CancellationToken cancellationToken)

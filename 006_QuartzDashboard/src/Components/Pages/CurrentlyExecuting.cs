@@ -267,13 +267,16 @@ public class CurrentlyExecuting : ComponentBase, IDisposable
     }
 
     /// <summary>
-    /// The event handler has to return void. The render goes through InvokeAsync because the event
-    /// may be raised outside the renderer's context.
+    /// The event handler has to return void. The load and the render go through InvokeAsync because
+    /// the event may be raised outside the renderer's context.
     /// </summary>
     private async void OnSchedulerChanged(object? sender, EventArgs e)
     {
-        await LoadDataAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await LoadDataAsync();
+            StateHasChanged();
+        });
     }
 
     private async Task RunRefreshLoopAsync(CancellationToken cancellationToken)

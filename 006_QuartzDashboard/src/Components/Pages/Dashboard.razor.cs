@@ -422,12 +422,16 @@ public class Dashboard : ComponentBase, IDisposable
 
     /// <summary>
     /// This is async void because it is an event handler. LoadDataAsync catches its own exceptions,
-    /// so nothing escapes it except from the re-render.
+    /// so nothing escapes it except from the re-render. Both run on the renderer's context, as the
+    /// event can be raised off it.
     /// </summary>
     private async void OnSchedulerChanged(object? sender, EventArgs e)
     {
-        await LoadDataAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await LoadDataAsync();
+            StateHasChanged();
+        });
     }
 
     private async Task LoadDataAsync()

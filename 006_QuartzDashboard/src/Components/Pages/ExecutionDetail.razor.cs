@@ -197,12 +197,16 @@ public class ExecutionDetail : ComponentBase, IDisposable
     /// <summary>
     /// Handler for the scheduler's change event, so it must be async void. An exception escaping it
     /// is not observed by any caller, and LoadDataAsync catches everything for that reason. The
-    /// redraw goes through InvokeAsync because the event can fire off the renderer's dispatcher.
+    /// reload and the redraw go through InvokeAsync because the event can fire off the renderer's
+    /// dispatcher.
     /// </summary>
     async void OnSchedulerChanged(object? sender, EventArgs e)
     {
-        await LoadDataAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await LoadDataAsync();
+            StateHasChanged();
+        });
     }
 
     async Task LoadDataAsync()

@@ -130,15 +130,18 @@ public class History : ComponentBase, IDisposable
 
     /// <summary>
     /// Async void because it is an event handler. LoadDataAsync catches its own errors, and the
-    /// state change is marshalled onto the renderer's dispatcher since the event may be raised off
-    /// it.
+    /// reset, the load and the state change are marshalled onto the renderer's dispatcher since the
+    /// event may be raised off it.
     /// </summary>
     private async void OnSchedulerChanged(object? sender, EventArgs e)
     {
-        // A scheduler switch starts over at page one.
-        _page = 1;
-        await LoadDataAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            // A scheduler switch starts over at page one.
+            _page = 1;
+            await LoadDataAsync();
+            StateHasChanged();
+        });
     }
 
     private async Task RunRefreshLoopAsync(CancellationToken cancellationToken)

@@ -336,13 +336,16 @@ public class JobDetail : ComponentBase, IDisposable
 
     /// <summary>
     /// This is async void because it is an event handler. LoadDataAsync catches its own exceptions
-    /// into _error, so nothing escapes here from that call. InvokeAsync moves the re-render onto
-    /// the renderer's context, since the event can fire from elsewhere.
+    /// into _error, so nothing escapes here from that call. InvokeAsync moves the load and the
+    /// re-render onto the renderer's context, since the event can fire from elsewhere.
     /// </summary>
     private async void OnSchedulerChanged(object? sender, EventArgs e)
     {
-        await LoadDataAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await LoadDataAsync();
+            StateHasChanged();
+        });
     }
 
     private async Task LoadDataAsync()

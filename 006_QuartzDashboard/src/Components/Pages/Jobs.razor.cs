@@ -327,13 +327,16 @@ public class Jobs : ComponentBase, IDisposable
 
     /// <summary>
     /// async void is needed to match the event signature, so any exception thrown here is not
-    /// caught by this method. The event may fire outside the renderer's context, so the re-render
-    /// goes through InvokeAsync.
+    /// caught by this method. The event may fire outside the renderer's context, so the load and the
+    /// re-render go through InvokeAsync.
     /// </summary>
     private async void OnSchedulerChanged(object? sender, EventArgs e)
     {
-        await LoadDataAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            await LoadDataAsync();
+            StateHasChanged();
+        });
     }
 
     private async Task LoadDataAsync()

@@ -513,16 +513,19 @@ public class TriggerDetail : ComponentBase, IDisposable
     /// </summary>
     private async void OnSchedulerChanged(object? sender, EventArgs e)
     {
-        // Availability reasons belong to the scheduler that reported them. They are cleared so a
-        // different active scheduler gets a fresh chance to offer editing and backfill.
-        this._editUnavailable = null;
-        this._editing = false;
-        this._backfillUnavailable = null;
-        this._showBackfill = false;
-        await this.LoadDataAsync();
-        // The event can be raised off the renderer's synchronization context, so the re-render is
-        // marshalled through InvokeAsync.
-        await this.InvokeAsync(this.StateHasChanged);
+        // The event can be raised off the renderer's synchronization context, so the resets, the
+        // load and the re-render are marshalled through InvokeAsync.
+        await this.InvokeAsync(async () =>
+        {
+            // Availability reasons belong to the scheduler that reported them. They are cleared so
+            // a different active scheduler gets a fresh chance to offer editing and backfill.
+            this._editUnavailable = null;
+            this._editing = false;
+            this._backfillUnavailable = null;
+            this._showBackfill = false;
+            await this.LoadDataAsync();
+            this.StateHasChanged();
+        });
     }
 
     private async Task LoadDataAsync()

@@ -675,18 +675,21 @@ public partial class Triggers : ComponentBase, IDisposable
 
     /// <summary>
     /// This is an event handler, so it is async void, and any exception from LoadDataAsync is not
-    /// observed by a caller. It can be raised outside the render context, which is why
-    /// StateHasChanged goes through InvokeAsync.
+    /// observed by a caller. It can be raised outside the render context, which is why the resets,
+    /// the load and StateHasChanged go through InvokeAsync.
     /// </summary>
     private async void OnSchedulerChanged(object? sender, EventArgs e)
     {
-        // Selected keys, bulk outcomes and the before-filter note all belong to the previous
-        // scheduler, so they are dropped before reloading.
-        _selected.Clear();
-        _bulkResult = null;
-        _beforeUnavailable = null;
-        await LoadDataAsync();
-        await InvokeAsync(StateHasChanged);
+        await InvokeAsync(async () =>
+        {
+            // Selected keys, bulk outcomes and the before-filter note all belong to the previous
+            // scheduler, so they are dropped before reloading.
+            _selected.Clear();
+            _bulkResult = null;
+            _beforeUnavailable = null;
+            await LoadDataAsync();
+            StateHasChanged();
+        });
     }
 
     // Calendar names only feed the datalist suggestions: a failure leaves the
