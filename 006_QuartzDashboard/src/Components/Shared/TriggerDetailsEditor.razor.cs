@@ -50,8 +50,8 @@ public class TriggerDetailsEditor : ComponentBase
     private IQuartzApiClient Api { get; set; } = null!;
 
     /// <summary>
-    /// Assigned in OnParametersSet before the first render, so it is never null when
-    /// BuildRenderTree runs.
+    /// Assigned in OnParametersSet, which OnInitializedAsync also calls before it awaits, so it is
+    /// never null when BuildRenderTree runs.
     /// </summary>
     private TriggerDetailsForm _form = null!;
 
@@ -387,6 +387,9 @@ public class TriggerDetailsEditor : ComponentBase
 
     protected override async Task OnInitializedAsync()
     {
+        // The framework renders while the names below are awaited, before it calls
+        // OnParametersSet, so the form is built first.
+        OnParametersSet();
         //Offer the names of calendars the active scheduler holds. The combobox accepts
         //anything, so a store that cannot list them costs nothing but the suggestions.
         var schedulerName = Scheduler.ActiveSchedulerName;
