@@ -39,6 +39,36 @@ public class StandInApiTests : DashboardTest
         page.Find(".qz-trigger-edit").Click();
         Assert.Equal("", page.Find("#trigger-edit-description").GetAttribute("value"));
     }
+
+    [Fact]
+    public void Live_log_switched_while_it_looks_up_the_node_streams_only_the_new_scheduler()
+    {
+        var held = new TaskCompletionSource<SchedulerDetailDto>();
+        api.Answers["GetScheduler"] = args => args[0] is "late-live-a"
+            ? new ValueTask<SchedulerDetailDto>(held.Task)
+            : api.Inner.GetScheduler((string) args[0]!);
+        var first = NewScheduler("late-live-a");
+        var second = NewScheduler("late-live-b", active: false);
+        foreach (var (scheduler, job) in new[] { (first, "from-a"), (second, "from-b") })
+        {
+            AddJob(scheduler, "g", job);
+            scheduler.Start();
+        }
+        var page = Render<LiveLogs>();
+
+        // The page still looks up a's node when b becomes the active scheduler.
+        State.ActiveSchedulerName = "late-live-b";
+        page.WaitForAssertion(() => Assert.Contains("Listening to: late-live-b", page.Markup), Wait);
+        page.InvokeAsync(() => held.SetResult(api.Inner.GetScheduler("late-live-a").Result)).Wait();
+        first.TriggerJob(new JobKey("from-a", "g"));
+        Assert.True(SpinWait.SpinUntil(() => RecordingJob.Runs.Any(run => run.Scheduler == "late-live-a"), Wait));
+        // Whatever a's run sent the page is handled before this.
+        page.InvokeAsync(() => { }).Wait();
+        second.TriggerJob(new JobKey("from-b", "g"));
+
+        page.WaitForAssertion(() => Assert.Contains("g.from-b", page.Find(".qz-live-events").TextContent), Wait);
+        Assert.DoesNotContain("g.from-a", page.Find(".qz-live-events").TextContent);
+    }
 }
 
 /// <summary>

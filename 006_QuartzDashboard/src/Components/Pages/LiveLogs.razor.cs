@@ -36,6 +36,11 @@ public class LiveLogs : ComponentBase, IAsyncDisposable
   private string? _thisNode;
   private CancellationTokenSource? _subscription;
   private Task? _reading;
+  /// <summary>
+  /// Counts WatchAsync calls, so one that a later call overtook while it awaited leaves the fields
+  /// and the stream to that later call.
+  /// </summary>
+  private int _watches;
 
   [Inject]
   private IServiceProvider Services { get; set; } = null!;
@@ -230,8 +235,12 @@ public class LiveLogs : ComponentBase, IAsyncDisposable
   {
     try
     {
-      await WatchAsync(Scheduler.ActiveSchedulerName);
-      await InvokeAsync(StateHasChanged);
+      // The event can be raised off the renderer's context, so the switch and the render run on it.
+      await InvokeAsync(async () =>
+      {
+        await WatchAsync(Scheduler.ActiveSchedulerName);
+        StateHasChanged();
+      });
     }
     catch (Exception exception)
     {
@@ -249,9 +258,15 @@ public class LiveLogs : ComponentBase, IAsyncDisposable
 
   private async Task WatchAsync(string? schedulerName)
   {
+    int watch = ++_watches;
     // The previous subscription is cancelled and its reader awaited before any field is reset, so
     // a late event from the old scheduler cannot land after the switch.
     await StopAsync();
+    if (watch != _watches)
+    {
+      return;
+    }
+
     _error = null;
     _watchedScheduler = null;
     _thisNode = null;
@@ -276,7 +291,13 @@ public class LiveLogs : ComponentBase, IAsyncDisposable
     _watchedScheduler = schedulerName;
     // Node lookup failures return null, which only hides the "this node is" suffix instead of
     // blocking the stream.
-    _thisNode = await ReadThisNodeAsync(schedulerName);
+    string? thisNode = await ReadThisNodeAsync(schedulerName);
+    if (watch != _watches)
+    {
+      return;
+    }
+
+    _thisNode = thisNode;
     // Set before the reader starts, because ReadAsync clears it in its finally block when the
     // stream ends or fails.
     _streaming = true;
