@@ -41,6 +41,27 @@ public class StandInApiTests : DashboardTest
     }
 
     [Fact]
+    public void Jobs_page_keeps_only_the_newest_filters_rows_when_an_older_answer_comes_last()
+    {
+        var held = new TaskCompletionSource<PagedResult<JobKeyDto>>();
+        api.Answers["QueryJobs"] = args => args[1] is DashboardJobQuery { NameContains: "remind" }
+            ? new ValueTask<PagedResult<JobKeyDto>>(held.Task)
+            : api.Inner.QueryJobs((string) args[0]!, (DashboardJobQuery) args[1]!);
+        var scheduler = NewScheduler("late-jobs");
+        AddJob(scheduler, "billing", "reminder");
+        AddJob(scheduler, "reports", "daily");
+        var page = Render<Jobs>();
+
+        page.Find("#job-filter-name").Input("remind");
+        page.WaitForAssertion(() => Assert.Contains("Loading", page.Markup), Wait);
+        page.Find("#job-filter-name").Input("");
+        page.WaitForAssertion(() => Assert.Contains("reports.daily", page.Markup), Wait);
+        page.InvokeAsync(() => held.SetResult(new PagedResult<JobKeyDto>([new JobKeyDto("billing", "reminder")], false, 1))).Wait();
+
+        Assert.Equal(["billing.reminder", "reports.daily"], page.FindAll(".qz-key-badge-value").Select(key => key.TextContent));
+    }
+
+    [Fact]
     public void Live_log_switched_while_it_looks_up_the_node_streams_only_the_new_scheduler()
     {
         var held = new TaskCompletionSource<SchedulerDetailDto>();

@@ -28,6 +28,11 @@ public class Jobs : ComponentBase, IDisposable
     private string _filter = string.Empty;
     private string _nameFilter = string.Empty;
     private bool _loaded;
+    /// <summary>
+    /// Counts loads, so one that a newer load overtook while it awaited the API drops what it
+    /// fetched instead of adding it to the newer load's rows.
+    /// </summary>
+    private int _loads;
     private bool _showDeleteConfirm;
     private string _pendingDeleteKey = string.Empty;
     private string? _pendingDeleteGroup;
@@ -341,6 +346,7 @@ public class Jobs : ComponentBase, IDisposable
 
     private async Task LoadDataAsync()
     {
+        var load = ++_loads;
         _isLoading = true;
         _error = null;
 
@@ -362,6 +368,11 @@ public class Jobs : ComponentBase, IDisposable
             // A group filter made only of whitespace is sent as null.
             var groupFilter = string.IsNullOrWhiteSpace(_filter) ? null : _filter;
             var page = await Api.QueryJobs(schedulerName, PageQuery(groupFilter, _currentPage));
+            if (load != _loads)
+            {
+                return;
+            }
+
             // Without a total from the server, only the items on this page are counted, so paging
             // cannot reach past the current page.
             var total = page.TotalCount ?? page.Items.Count;
@@ -379,6 +390,11 @@ public class Jobs : ComponentBase, IDisposable
                 total = page.TotalCount ?? page.Items.Count;
             }
 
+            if (load != _loads)
+            {
+                return;
+            }
+
             _jobs.AddRange(page.Items);
             _totalJobs = total;
 
@@ -389,6 +405,11 @@ public class Jobs : ComponentBase, IDisposable
             while (true)
             {
                 var groups = await Api.QueryJobGroups(schedulerName, groupQuery);
+                if (load != _loads)
+                {
+                    return;
+                }
+
                 foreach (var group in groups.Items)
                 {
                     _groupStates[group.Name] = group.Paused ? "Paused" : "Normal";
@@ -403,10 +424,11 @@ public class Jobs : ComponentBase, IDisposable
             }
 
             // Pause details are fetched only for groups shown on this page that are paused, one
-            // call per group.
-            foreach (var group in _jobs.Select(job => job.Group).Distinct(StringComparer.Ordinal))
+            // call per group. The groups are listed first, as a newer load may clear _jobs meanwhile.
+            foreach (var group in _jobs.Select(job => job.Group).Distinct(StringComparer.Ordinal).ToList())
             {
-                if (GetGroupState(group) == "Paused" && await Api.GetJobGroupPause(schedulerName, group) is { } pause)
+                if (GetGroupState(group) == "Paused" && await Api.GetJobGroupPause(schedulerName, group) is { } pause
+                    && load == _loads)
                 {
                     _groupPauses[group] = pause;
                 }
