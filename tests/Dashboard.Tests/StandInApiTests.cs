@@ -41,6 +41,21 @@ public class StandInApiTests : DashboardTest
     }
 
     [Fact]
+    public void History_of_a_host_that_cannot_list_misfires_still_shows_the_runs()
+    {
+        api.Answers["QueryMisfires"] = _ => ValueTask.FromException<PagedResult<DashboardMisfireEntry>>(new NotSupportedException());
+        var scheduler = NewScheduler("late-history");
+        AddJob(scheduler, "g", "ran");
+        scheduler.Start();
+        var page = Render<History>();
+        page.WaitForAssertion(() => Assert.DoesNotContain("Loading", page.Markup), Wait);
+        scheduler.TriggerJob(new JobKey("ran", "g"));
+
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("[data-testid=history-execution-link]")), Wait);
+        Assert.Empty(page.FindAll(".qz-misfires"));
+    }
+
+    [Fact]
     public void Jobs_page_keeps_only_the_newest_filters_rows_when_an_older_answer_comes_last()
     {
         var held = new TaskCompletionSource<PagedResult<JobKeyDto>>();

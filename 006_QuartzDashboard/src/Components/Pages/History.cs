@@ -248,9 +248,17 @@ public class History : ComponentBase, IDisposable
             _entries.AddRange(executionResult.Items);
 
             // Misfires share the page's node and trigger scope and its refresh.
-            PagedResult<DashboardMisfireEntry> misfirePage = await Api.QueryMisfires(MisfireQuery(schedulerName));
-            _misfiresUnavailable = false;
-            _misfires.AddRange(misfirePage.Items);
+            try
+            {
+                PagedResult<DashboardMisfireEntry> misfirePage = await Api.QueryMisfires(MisfireQuery(schedulerName));
+                _misfiresUnavailable = false;
+                _misfires.AddRange(misfirePage.Items);
+            }
+            catch (Exception)
+            {
+                // A host that cannot list misfires, or a failed misfire query, only leaves the
+                // misfire section hidden; the history loaded above still shows.
+            }
             ComputeAnalytics();
         }
         catch (NotSupportedException)
