@@ -1,5 +1,6 @@
 using Bunit;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using Quartz;
 using Quartz.Dashboard.Components.Layout;
@@ -200,6 +201,27 @@ public class PageTests : DashboardTest
             page.WaitForAssertion(() => Assert.DoesNotContain("Loading", page.Markup));
             Assert.DoesNotContain(page.FindAll("button"), b => b.TextContent is "Pause" or "Resume" or "Trigger now" or "Delete"
                 or "Pause group" or "Save calendar" or "Trigger with overrides");
+        }
+    }
+
+    [Fact]
+    public void Keys_pressed_on_a_rows_links_and_buttons_leave_the_row_to_them()
+    {
+        AddJob(NewScheduler("pages-keys"), "g", "job");
+        var navigation = Services.GetRequiredService<NavigationManager>();
+        foreach (var (page, path) in new (IRenderedComponent<IComponent>, string)[]
+                 {
+                     (Render<Jobs>(), "quartz/jobs/g/job"), (Render<Triggers>(), "quartz/triggers/g/job-trigger")
+                 })
+        {
+            page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tbody tr button")));
+            var row = page.FindAll("tbody tr")[0];
+            // No handler in the row hears them, so the row does not navigate; the browser clicks the control.
+            Assert.All(row.QuerySelectorAll("a, button"), control => Assert.Throws<MissingEventHandlerException>(() => control.KeyDown(Key.Enter)));
+            Assert.Equal(navigation.BaseUri, navigation.Uri);
+            row.KeyDown(Key.Enter);
+            Assert.Equal(navigation.BaseUri + path, navigation.Uri);
+            navigation.NavigateTo(navigation.BaseUri);
         }
     }
 

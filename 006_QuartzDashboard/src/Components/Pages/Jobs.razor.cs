@@ -244,8 +244,9 @@ public class Jobs : ComponentBase, IDisposable
         builder.OpenElement(77, "a");
         builder.AddAttribute(78, "class", "qz-details-link");
         builder.AddAttribute(79, "href", GetJobDetailPath(jobGroup, jobName));
-        // Stops the row's own click handler from also navigating when the link is used.
+        // Stops the row's own click and key handlers from also navigating when the link is used.
         builder.AddEventStopPropagationAttribute(80, "onclick", true);
+        builder.AddEventStopPropagationAttribute(129, "onkeydown", true);
         builder.AddContent(81, "View details");
         builder.CloseElement();
         builder.CloseElement();
@@ -256,9 +257,10 @@ public class Jobs : ComponentBase, IDisposable
             builder.AddAttribute(83, "class", "qz-col-actions");
             builder.OpenElement(84, "div");
             builder.AddAttribute(85, "class", "qz-actions");
-            // Clicks on the action buttons must not bubble to the row, which would open the job
-            // details.
+            // Clicks and key presses on the action buttons must not bubble to the row, which would
+            // open the job details.
             builder.AddEventStopPropagationAttribute(86, "onclick", true);
+            builder.AddEventStopPropagationAttribute(130, "onkeydown", true);
             builder.OpenElement(87, "button");
             builder.AddAttribute(88, "type", "button");
             builder.AddAttribute(89, "class", "qz-button");

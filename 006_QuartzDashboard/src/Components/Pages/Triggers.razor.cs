@@ -561,9 +561,10 @@ public partial class Triggers : ComponentBase, IDisposable
                     builder.OpenElement(279, "a");
                     builder.AddAttribute(280, "class", "qz-details-link");
                     builder.AddAttribute(281, "href", GetTriggerPath(triggerGroup, triggerName));
-                    // The link navigates on its own. Stopping the click keeps the row handler from
-                    // navigating a second time.
+                    // The link navigates on its own. Stopping the click and the key press keeps the
+                    // row handlers from navigating a second time.
                     builder.AddEventStopPropagationAttribute(282, "onclick", true);
+                    builder.AddEventStopPropagationAttribute(332, "onkeydown", true);
                     builder.AddContent(283, "View details");
                     builder.CloseElement();
                     builder.CloseElement();
@@ -575,8 +576,9 @@ public partial class Triggers : ComponentBase, IDisposable
                         builder.OpenElement(286, "div");
                         builder.AddAttribute(287, "class", "qz-actions");
                         // The action buttons sit inside the clickable row. Without this, pressing
-                        // Pause would also open the trigger's page.
+                        // Pause, by click or by key, would also open the trigger's page.
                         builder.AddEventStopPropagationAttribute(288, "onclick", true);
+                        builder.AddEventStopPropagationAttribute(333, "onkeydown", true);
                         builder.OpenElement(289, "button");
                         builder.AddAttribute(290, "type", "button");
                         builder.AddAttribute(291, "class", "qz-button");

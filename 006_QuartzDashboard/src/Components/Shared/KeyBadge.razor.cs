@@ -40,10 +40,11 @@ public class KeyBadge : ComponentBase
         builder.AddAttribute(8, "class", "qz-key-badge-copy");
         builder.AddAttribute(9, "aria-label", "Copy key");
         builder.AddAttribute(10, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, CopyAsync));
-        // Stops the click reaching a surrounding row or link, so copying doesn't also trigger
-        // navigation.
+        // Stops the click, or the key press that makes it, reaching a surrounding row or link, so
+        // copying doesn't also trigger navigation.
         builder.AddEventStopPropagationAttribute(11, "onclick", true);
         builder.AddEventPreventDefaultAttribute(12, "onclick", true);
+        builder.AddEventStopPropagationAttribute(14, "onkeydown", true);
         builder.AddContent(13, _copied ? "Copied" : "Copy");
         builder.CloseElement();
 
