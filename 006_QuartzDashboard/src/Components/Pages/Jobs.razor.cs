@@ -12,10 +12,10 @@ public class Jobs : ComponentBase, IDisposable
 {
     private readonly List<JobKeyDto> _jobs = new();
     /// <summary>
-    /// Looked up case-insensitively, while _groupPauses and the group-wide actions match names
-    /// exactly.
+    /// Looked up exactly, as _groupPauses and the group-wide actions match names, since group names
+    /// differing only in case are different groups.
     /// </summary>
-    private readonly Dictionary<string, string> _groupStates = new(StringComparer.OrdinalIgnoreCase);
+    private readonly Dictionary<string, string> _groupStates = new(StringComparer.Ordinal);
     private readonly Dictionary<string, PauseInfo> _groupPauses = new(StringComparer.Ordinal);
     private Func<string, Task>? _pauseAction;
     private string _pauseTitle = string.Empty;
