@@ -435,7 +435,8 @@ public class CurrentlyExecuting : ComponentBase, IDisposable
 
     /// <summary>
     /// Run time is measured from the fire time to now on every render, so the one-second refresh
-    /// makes it tick. A missing fire time reads "n/a".
+    /// makes it tick. A missing fire time reads "n/a"; a day or more leads with the days, as in
+    /// 1.02:03:04.
     /// </summary>
     private static string FormatRunTime(DateTimeOffset? fireTime)
     {
@@ -452,7 +453,7 @@ public class CurrentlyExecuting : ComponentBase, IDisposable
             elapsed = TimeSpan.Zero;
         }
 
-        return elapsed.ToString(@"hh\:mm\:ss");
+        return elapsed.ToString(elapsed.Days > 0 ? @"d\.hh\:mm\:ss" : @"hh\:mm\:ss");
     }
 
     private string FormatLastUpdated(DateTimeOffset? lastUpdatedAt)
