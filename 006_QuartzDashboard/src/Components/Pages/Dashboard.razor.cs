@@ -719,6 +719,7 @@ public class Dashboard : ComponentBase, IDisposable
             return;
         }
 
+        var completed = false;
         try
         {
             await operation(schedulerName);
@@ -726,6 +727,7 @@ public class Dashboard : ComponentBase, IDisposable
             // reload failure does not turn a completed action into a reported failure.
             ActionLog.Record(schedulerName, actionName, schedulerName, true, nodeLocal: nodeLocal);
             Toasts.Success(successMessage);
+            completed = true;
             // Starting, standing the scheduler by, or shutting it down changes whether it exists and reports
             // a status, so the available set changes too — just not for every operation.
             await RefreshSchedulersAsync(preferCurrentScheduler ? schedulerName : null);
@@ -739,8 +741,12 @@ public class Dashboard : ComponentBase, IDisposable
         catch (Exception ex)
         {
             _error = ex.Message;
-            ActionLog.Record(schedulerName, actionName, schedulerName, false, ex.Message, nodeLocal: nodeLocal);
-            Toasts.Error(ex.Message);
+            // A failed reload after a completed action shows only as the page error.
+            if (!completed)
+            {
+                ActionLog.Record(schedulerName, actionName, schedulerName, false, ex.Message, nodeLocal: nodeLocal);
+                Toasts.Error(ex.Message);
+            }
         }
     }
 
