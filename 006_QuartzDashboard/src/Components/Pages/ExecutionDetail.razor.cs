@@ -39,6 +39,9 @@ public class ExecutionDetail : ComponentBase, IDisposable
 
     DashboardHistoryEntry? _entry;
 
+    /// <summary>Counts loads, so an older load answered after a newer one drops its entry.</summary>
+    int _loads;
+
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenElement(0, "div");
@@ -211,6 +214,7 @@ public class ExecutionDetail : ComponentBase, IDisposable
 
     async Task LoadDataAsync()
     {
+        var load = ++_loads;
         // Every field is reset before any await, so a reload after a scheduler switch never shows
         // the previous entry, error or unavailable notice beside the new one.
         _isLoading = true;
@@ -228,7 +232,11 @@ public class ExecutionDetail : ComponentBase, IDisposable
                 return;
             }
 
-            _entry = await Api.GetExecution(schedulerName, EntryId);
+            var entry = await Api.GetExecution(schedulerName, EntryId);
+            if (load == _loads)
+            {
+                _entry = entry;
+            }
         }
         catch (NotSupportedException)
         {
