@@ -305,6 +305,14 @@ public class ExecutionGroups : ComponentBase, IDisposable
             // Every state, not only one.
             DashboardFireInstanceQuery query = new() { State = null };
             PagedResult<FireInstanceDto> firings = await Api.QueryFireInstances(schedulerName, query);
+            // A new scheduler name came in while this load awaited, and the guard above skipped
+            // its load; these firings are the old scheduler's, so the new one is loaded instead.
+            if (!string.Equals(schedulerName, SchedulerName, StringComparison.Ordinal))
+            {
+                _loadingInProgress = false;
+                await LoadDataAsync();
+                return;
+            }
 
             // This is the size of the returned page only. When HasMore is set, every in-flight
             // figure is a lower bound.
